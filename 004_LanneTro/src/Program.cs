@@ -1,0 +1,16 @@
+using System;
+
+namespace LanneTro
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            // Runs the single token sample, then waits for a key so the console stays open.
+            TestCase tc = new TestCase();
+
+            tc.RsaSignedDataMircoSD();
+            Console.Read();
+        }
+    }
+}

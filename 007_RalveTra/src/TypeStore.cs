@@ -1,0 +1,12 @@
+namespace RalveTra
+{
+    /// <summary>
+    /// Has no members beyond an empty constructor.
+    /// </summary>
+    internal class TypeStore
+    {
+        public TypeStore()
+        {
+        }
+    }
+}
