@@ -5,6 +5,7 @@ namespace FenroBex
     {
         static void Main(string[] args)
         {
+            Logger.InitLogger(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Jalterio", "FenroBex", "Log"), "JalterioLog");
             int[] array = new int[5];
 
             try
