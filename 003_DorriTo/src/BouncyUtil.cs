@@ -272,7 +272,7 @@ namespace DorriTo
 		private static X509Certificate2 ConvertCertificate(Org.BouncyCastle.X509.X509Certificate certificate, AsymmetricCipherKeyPair subjectKeyPair, SecureRandom random)
 		{
 			return new X509Certificate2(certificate.GetEncoded())
-				{ PrivateKey = AsymmetricKeyParameterToAsymmetricAlgorithm(subjectKeyPair.Private) };
+				.CopyWithPrivateKey((RSA)AsymmetricKeyParameterToAsymmetricAlgorithm(subjectKeyPair.Private));
 		}
 
 		private static AsymmetricKeyParameter AsymmetricAlgorithmToAsymmetricKeyParameter(AsymmetricAlgorithm privateKey)
