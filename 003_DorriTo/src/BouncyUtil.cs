@@ -271,8 +271,13 @@ namespace DorriTo
 		/// </summary>
 		private static X509Certificate2 ConvertCertificate(Org.BouncyCastle.X509.X509Certificate certificate, AsymmetricCipherKeyPair subjectKeyPair, SecureRandom random)
 		{
-			return new X509Certificate2(certificate.GetEncoded())
-				.CopyWithPrivateKey((RSA)AsymmetricKeyParameterToAsymmetricAlgorithm(subjectKeyPair.Private));
+			// Goes through PKCS#12: a PrivateKey setter throws under Mono, and CopyWithPrivateKey
+			// there loses some keys.
+			var store = new Pkcs12StoreBuilder().Build();
+			store.SetKeyEntry("key", new AsymmetricKeyEntry(subjectKeyPair.Private), new[] { new X509CertificateEntry(certificate) });
+			var pfx = new System.IO.MemoryStream();
+			store.Save(pfx, new char[0], random);
+			return new X509Certificate2(pfx.ToArray(), "", X509KeyStorageFlags.Exportable);
 		}
 
 		private static AsymmetricKeyParameter AsymmetricAlgorithmToAsymmetricKeyParameter(AsymmetricAlgorithm privateKey)

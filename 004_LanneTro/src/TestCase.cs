@@ -6,8 +6,8 @@ namespace LanneTro
     {
         public void RsaSignedDataMircoSD()
         {
-            JrsysSecureMicroSDClass j = new JrsysSecureMicroSDClass();
-            JrsysUtilsClass util = new JrsysUtilsClass();
+            JalterioSecureMicroSDClass j = new JalterioSecureMicroSDClass();
+            JalterioUtilsClass util = new JalterioUtilsClass();
             int x = 0;
 
             // init 

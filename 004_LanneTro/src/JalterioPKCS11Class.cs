@@ -7,22 +7,22 @@ namespace LanneTro
 {
     /// <summary>
     /// Wraps the jrsysPKCS11Class COM object. It keeps the same init, slot and SN state as
-    /// JrsysETokenClass, and adds AllCertDic, a per-token cache of certificates keyed by normalised
+    /// JalterioETokenClass, and adds AllCertDic, a per-token cache of certificates keyed by normalised
     /// SN.
     /// </summary>
-    public class JrsysPKCS11Class
+    public class JalterioPKCS11Class
     {
-        public JrsysPKCS11Class()
+        public JalterioPKCS11Class()
         {
             _jrsysP11Obj = new jrsysPKCS11Class();
             InitPara();
         }
 
-        ~JrsysPKCS11Class()
+        ~JalterioPKCS11Class()
         {
         }
 
-        public JrsysPKCS11Class(bool IsDefaultLanguage, int Language)
+        public JalterioPKCS11Class(bool IsDefaultLanguage, int Language)
         {
             _jrsysP11Obj = new jrsysPKCS11Class();
             InitPara();
@@ -373,7 +373,7 @@ namespace LanneTro
 
             // 获取AllCertDic
             AllCertDic = new Dictionary<string, List<X509Certificate2>>();
-            JrsysUtilsClass jrsysUtilsObj = new JrsysUtilsClass();
+            JalterioUtilsClass jrsysUtilsObj = new JalterioUtilsClass();
             for (int i = 0; i < certCount; i++)
             {
                 // Certificates whose slot cannot be resolved (-1) are skipped.

@@ -7,9 +7,9 @@ namespace LanneTro
     /// Wraps the jrsysETokenClass COM object. The init flag, slot and SN are kept in this wrapper,
     /// so they reflect only calls made through this instance.
     /// </summary>
-    public class JrsysETokenClass
+    public class JalterioETokenClass
     {
-        public JrsysETokenClass()
+        public JalterioETokenClass()
         {
             // Each instance owns its own COM object. InitPara then starts it as not initialised
             // with no slot selected.
@@ -17,7 +17,7 @@ namespace LanneTro
             InitPara();
         }
 
-        ~JrsysETokenClass()
+        ~JalterioETokenClass()
         {
         }
 

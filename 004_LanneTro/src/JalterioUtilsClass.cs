@@ -6,11 +6,11 @@ namespace LanneTro
     /// Wraps one COM utility object created per instance; every conversion and CMS call is
     /// forwarded to it.
     /// </summary>
-    public class JrsysUtilsClass
+    public class JalterioUtilsClass
     {
         private JRSYSMSCRYPTOLib.jrsysUtilsClass _jrsysUtilObj;
 
-        public JrsysUtilsClass()
+        public JalterioUtilsClass()
         {
             _jrsysUtilObj = new JRSYSMSCRYPTOLib.jrsysUtilsClass();
         }
