@@ -93,7 +93,12 @@ namespace JRSYSMSCRYPTOLib
             store.Add(new X509Certificate2(cert.RawData));
             store.Close();
             if (key != null)
-                new RSACryptoServiceProvider(Container(cert, false)) { PersistKeyInCsp = true }.ImportParameters(key.ExportParameters(true));
+            {
+                // Mono saves a container's key when PersistKeyInCsp is set, so the import comes first.
+                var container = new RSACryptoServiceProvider(Container(cert, false));
+                container.ImportParameters(key.ExportParameters(true));
+                container.PersistKeyInCsp = true;
+            }
         }
 
         public static void Remove(X509Certificate2 cert)

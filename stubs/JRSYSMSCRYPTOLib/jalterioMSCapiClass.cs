@@ -105,7 +105,13 @@ namespace JRSYSMSCRYPTOLib
             _lastRV = CapiException.Run(() =>
             {
                 var cert = UserStore.FindWithKey(c => Matches(c, SubjectCN, null, HexSerialNum, null));
-                File.WriteAllBytes(ExportPfxFilePath, cert.CopyWithPrivateKey(UserStore.KeyOf(cert)).Export(X509ContentType.Pfx, PfxPassword));
+                // A folder gets the file named after the certificate's CN.
+                var path = Directory.Exists(ExportPfxFilePath) ? Path.Combine(ExportPfxFilePath, cert.GetNameInfo(X509NameType.SimpleName, false) + ".pfx") : ExportPfxFilePath;
+                var pfx = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+                pfx.SetKeyEntry("key", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(DotNetUtilities.GetRsaKeyPair(UserStore.KeyOf(cert)).Private),
+                    new[] { new Org.BouncyCastle.Pkcs.X509CertificateEntry(DotNetUtilities.FromX509Certificate(cert)) });
+                using (var file = File.Create(path))
+                    pfx.Save(file, (PfxPassword ?? "").ToCharArray(), new SecureRandom());
             });
 
         public int StoreImportPFX(string PfxFilePath, string PfxPassword, int Flag) =>

@@ -13,6 +13,10 @@ using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Utilities.Encoders;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.Asn1.X509;
+using SignerInfo = Org.BouncyCastle.Asn1.Cms.SignerInfo;
+using IssuerAndSerialNumber = Org.BouncyCastle.Asn1.Cms.IssuerAndSerialNumber;
+using ContentInfo = Org.BouncyCastle.Asn1.Cms.ContentInfo;
+using SignedData = Org.BouncyCastle.Asn1.Cms.SignedData;
 using static AlteVia.Api.ApiCommon;
 using static AlteVia.Common.Helper;
 using FenroBex;
@@ -330,8 +334,8 @@ namespace AlteVia.Api
 
 			// Create the SignerInfo
 			SignerInfo signerInfo = new SignerInfo(
-				new SignerIdentifier(new IssuerAndSerialNumber(certificate.IssuerDN, certificate.SerialNumber)), algId, null,
-				new AlgorithmIdentifier(sigAlgorithm), new DerOctetString(sigBytes), null);
+				new SignerIdentifier(new IssuerAndSerialNumber(certificate.IssuerDN, certificate.SerialNumber)), algId, (Asn1Set)null,
+				new AlgorithmIdentifier(sigAlgorithm), new DerOctetString(sigBytes), (Asn1Set)null);
 
 			// Create the set of Hash algorithms
 

@@ -1411,6 +1411,9 @@ namespace AlteVia.Api
 
         internal static JsonPara.ApiPara SelectSmartCardP11(JsonPara.ApiPara clientPara)
         {
+            clientPara = InitDriver(clientPara);
+            if (clientPara.RV != 0)
+                return clientPara;
             int iCount = 0;
 
             var allTokenInfoList = GetAllTokenInfoList();

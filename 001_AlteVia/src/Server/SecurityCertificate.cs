@@ -139,7 +139,7 @@ namespace AlteVia.Server
             var stdout = String.Empty;
             // A nonzero exit code from the combined remove and import run is raised with the
             // tool's output attached, so the cause shows up in the exception message.
-            var ret = Helper.RunExternalProgram(_certUtilPath, commandLine, true, out stdout);
+            var ret = DorriTo.SystemUtil.RunExternalProgram(_certUtilPath, commandLine, true, out stdout);
             if (ret != 0)
             {
                 throw new InvalidOperationException("Failed to reinstall CA certificate to windows(" + ret + ")." + stdout);
@@ -176,7 +176,7 @@ namespace AlteVia.Server
             var list = new List<string> { "\"" + remove.GetCommandLineArgs() + "\"", "\"" + import.GetCommandLineArgs() + "\"" };
             var commandLine = string.Join(" ", list.ToArray());
             var stdout = String.Empty;
-            var ret = Helper.RunExternalProgram(_certUtilPath, commandLine, false, out stdout);
+            var ret = DorriTo.SystemUtil.RunExternalProgram(_certUtilPath, commandLine, false, out stdout);
             if (ret != 0)
             {
                 throw new InvalidOperationException("Failed to reinstall CA certificate to firefox(" + ret + ")." + stdout);
@@ -213,7 +213,7 @@ namespace AlteVia.Server
             var list = new List<string> { "\"" + createCa.GetCommandLineArgs() + "\"", "\"" + createIssue.GetCommandLineArgs() + "\"" };
             var commandLine = string.Join(" ", list.ToArray());
             var stdout = String.Empty;
-            var ret = Helper.RunExternalProgram(_certUtilPath, commandLine, false, out stdout);
+            var ret = DorriTo.SystemUtil.RunExternalProgram(_certUtilPath, commandLine, false, out stdout);
             if (ret != 0)
             {
                 throw new InvalidOperationException("Failed to create certificates(" + ret + ")." + stdout);
@@ -294,7 +294,7 @@ namespace AlteVia.Server
             // No initial value is needed, because the out parameter is always assigned by the
             // call.
             string stdout;
-            var ret = Helper.RunExternalProgram(_certUtilPath, commandLine, false, out stdout);
+            var ret = DorriTo.SystemUtil.RunExternalProgram(_certUtilPath, commandLine, false, out stdout);
 
             // Only exit code 0 counts as imported. Any other code, including a tool failure, leads
             // the caller to reimport into Firefox.
