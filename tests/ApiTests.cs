@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using AlteVia.Api;
 using AlteVia.Forms;
@@ -61,23 +60,6 @@ namespace Tests
         }
 
         private static string Content(CmsSignedData signed) => Encoding.Default.GetString((byte[])signed.SignedContent.GetContent());
-
-        /// <summary>
-        /// Answers the first dialog of that type the API shows, as a person would.
-        /// </summary>
-        private static Task Answer<TForm>(Action<TForm> answer) where TForm : Form => Task.Run(async () =>
-        {
-            for (var i = 0; i < 400; i++)
-            {
-                var form = Application.OpenForms.OfType<TForm>().FirstOrDefault(f => f.Visible);
-                if (form != null)
-                {
-                    form.Invoke((Action)(() => answer(form)));
-                    return;
-                }
-                await Task.Delay(50);
-            }
-        });
 
         private ApiPara ImportTokenPfx(string password)
         {
@@ -283,7 +265,7 @@ namespace Tests
             wrong.BouncyCastlePara.PfxFilePath = path;
             wrong.BouncyCastlePara.PfxPassword = "wrong";
             var hinted = false;
-            var answer = Answer<FormPassword>(form => { hinted = form.IsPwdError; form.DialogResult = DialogResult.Cancel; });
+            var answer = Dialogs.Answer<FormPassword>(form => { hinted = form.IsPwdError; form.DialogResult = DialogResult.Cancel; });
             Assert.Equal(1223, ApiBouncyCastle.RsaSignedDataFromPFX(wrong).RV);
             answer.Wait();
             Assert.True(hinted);

@@ -32,16 +32,16 @@ namespace AlteVia
         [STAThread]
         private static void Main(string[] args)
         {
+            // The log path is built by plain concatenation under the roaming application-data
+            // folder, so it depends on the account the console runs as.
+            Logger.InitLogger(
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Jrsys" + @"\RalveTra FENROBEX Admin" + @"\" + "Log" + @"\" + "Service", "JalterioLog"
+            );
             // Interactive runs host the service in this console until Enter is pressed; otherwise
             // the process was started by the service control manager and hands off to
             // ServiceLaunch.
             if (Environment.UserInteractive)
             {
-                // The log path is built by plain concatenation under the roaming application-data
-                // folder, so it depends on the account the console runs as.
-                Logger.InitLogger(
-                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Jrsys" + @"\RalveTra FENROBEX Admin" + @"\" + "Log" + @"\" + "Service" + @"\" + "JalterioLog"
-                );
                 // The two numbers are passed here and to ServiceLaunch.Launch unchanged; keep both
                 // branches in step. Only actions named in PermissionList are granted to this
                 // instance.
