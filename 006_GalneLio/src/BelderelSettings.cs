@@ -1,5 +1,4 @@
 using RalveTra.UseCase;
-using RalveTra.UseLib;
 using System;
 using System.Windows.Forms;
 

@@ -9,6 +9,7 @@ using MetroFramework.Forms;
 
 using FenroBex;
 using RalveTra.Utils;
+using I18nUtils = AlteVia.Common.Helper;
 using RalveTra.Adapter.ViewModel;
 using RalveTra.View.Event;
 

@@ -11,6 +11,7 @@ using RalveTra.Adapter;
 using RalveTra.DDD;
 using RalveTra.Entity;
 using RalveTra.Utils;
+using I18nUtils = AlteVia.Common.Helper;
 
 namespace RalveTra.UseCase
 {

@@ -1,12 +1,11 @@
 #region using _________________________________________________________________
-using LanneTro.Utils;
 using RalveTra.Adapter.ViewModel;
 using RalveTra.Properties;
 using RalveTra.Utils;
 using RalveTra.View.Event;
 using System;
 using System.Windows.Forms;
-using LanneTro.Services;
+using I18nUtils = AlteVia.Common.Helper;
 #endregion
 
 namespace RalveTra.UserControls
@@ -98,7 +97,7 @@ namespace RalveTra.UserControls
                     else
                     {
 
-                        if (_viewModel.ConnectionMode == ConnectionModeType.HTTP)
+                        if (_viewModel.ConnectionMode == ConnectionModeType.WS)
                         {
                             desc = " ( HTTP )";
                         }
@@ -177,6 +176,13 @@ namespace RalveTra.UserControls
 
         private void ViewEventHandler(ViewEvent e)
         {
+            // The window hides itself while it loads, so the page's own Load comes only when it
+            // is first shown; the main form's load starts it.
+            if (e is MainFormLoaded)
+            {
+                InitializeOnce();
+            }
+
             if(e is LunchStripMenuClicked)
             {
                 _viewModel.StartServer();

@@ -65,7 +65,7 @@ namespace RalveTra.Adapter.Server
             }
 
             var output = string.Empty;
-            int exitCode = ToolUtils.RunExternalProgram(batchFilePath, "", true, out output);
+            int exitCode = DorriTo.SystemUtil.RunExternalProgram(batchFilePath, "", true, out output);
             if (exitCode != 0)
             {
                 throw new InvalidOperationException("Failed to restart master service." +

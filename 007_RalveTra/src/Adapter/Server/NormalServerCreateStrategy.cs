@@ -122,7 +122,7 @@ namespace RalveTra.Adapter.Server
                     ProductAuthirizedName = context.Product.AuthorizedName,
                     ProductAuthirizedDescription = context.Product.AuthorizedDescription
                 },
-                ExecuteMode = context.Network.ServerMode
+                ExecuteMode = (WsServerStartInfo.ServerMode)context.Network.ServerMode
             };
         }
 
