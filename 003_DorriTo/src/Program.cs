@@ -164,6 +164,7 @@ namespace DorriTo
 
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(output)));
                 File.WriteAllBytes(output, cert.Export(X509ContentType.Pfx, password));
             }
             catch (Exception e)

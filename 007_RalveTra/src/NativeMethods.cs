@@ -17,7 +17,7 @@ namespace RalveTra
         /// <summary>
         /// The message a second start sends the first; set by SetFirstInstanceHandle.
         /// </summary>
-        public static int WM_FIRSTINSTANCE { get; private set; }
+        public static int WM_FIRSTINSTANCE { get; private set; } = -1;
 
         private static class User32
         {
@@ -65,7 +65,10 @@ namespace RalveTra
             }
         }
 
-        public static void SetFirstInstanceHandle(string message) => WM_FIRSTINSTANCE = Call(() => User32.RegisterWindowMessage(message), 0);
+        /// <summary>
+        /// Where it can't be registered it is -1, which no message is.
+        /// </summary>
+        public static void SetFirstInstanceHandle(string message) => WM_FIRSTINSTANCE = Call(() => User32.RegisterWindowMessage(message), -1);
 
         public static bool RegisterHotKey(Form form, Keys key)
         {

@@ -40,6 +40,29 @@ namespace MetroFramework.Forms
             get => FormBorderStyle == FormBorderStyle.Sizable;
             set => FormBorderStyle = value ? FormBorderStyle.Sizable : FormBorderStyle.FixedSingle;
         }
+
+        private bool _shown, _showing, _hiddenWhileShowing;
+
+        /// <summary>
+        /// A form that hides itself while it is first shown (in Load) stays hidden: Mono maps it
+        /// once Load returns whatever Load did, so it is hidden again when the window has settled.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            if (_showing && !value)
+                _hiddenWhileShowing = true;
+            var firstShow = value && !_shown;
+            _shown |= value;
+            _showing |= firstShow;
+            base.SetVisibleCore(value);
+            if (firstShow)
+            {
+                _showing = false;
+                if (_hiddenWhileShowing)
+                    BeginInvoke((MethodInvoker)Hide);
+                _hiddenWhileShowing = false;
+            }
+        }
     }
 }
 

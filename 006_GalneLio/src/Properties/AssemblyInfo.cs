@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 // The product's details that AssemblyInfo reads; the Guid names the single-instance mutex.
@@ -10,3 +11,4 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyFileVersion("1.0.0.0")]
 [assembly: ComVisible(false)]
 [assembly: Guid("5b0d6c52-4f0e-4d8a-9d3e-2f6f1c7a9b41")]
+[assembly: InternalsVisibleTo("Tests")]

@@ -17,7 +17,7 @@ namespace RalveTra.UserControls
         {
             Size = new Size(580, 400);
             Dock = DockStyle.Fill;
-            dbpanel_Base = new DoubleBufferedPanel { Dock = DockStyle.Fill, BackColor = Color.FromArgb(0, 106, 215) };
+            dbpanel_Base = new DoubleBufferedPanel { Size = Size, Dock = DockStyle.Fill, BackColor = Color.FromArgb(0, 106, 215) };
             var close = HeaderButton("×", 0);
             close.Click += (sender, e) => ViewEventBus.Post(new CloseClicked());
             var narrow = HeaderButton("_", 1);
