@@ -27,7 +27,7 @@ namespace Tests
     {
         private readonly BelderelSettings _product = new BelderelSettings(false);
         private readonly SystemConfigRepositoryImpl _repository = new SystemConfigRepositoryImpl();
-        private readonly DomainEventBus _bus = DomainEventBusFactory.Create();
+        private readonly DomainEventBus _bus = new DomainEventBusFactory.DomainEventBusImpl();
 
         public GuiTests()
         {
@@ -77,7 +77,7 @@ namespace Tests
             _repository.Save(config);
         }
 
-        private static bool Listening(int port)
+        internal static bool Listening(int port)
         {
             try
             {
@@ -91,6 +91,19 @@ namespace Tests
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// A secure start trusts the product's CA machine-wide, as the product does; a test takes
+        /// it back.
+        /// </summary>
+        internal static void UntrustTheProductsCa()
+        {
+            var root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            root.Open(OpenFlags.ReadWrite);
+            foreach (var ca in root.Certificates.Find(X509FindType.FindBySubjectName, "RalveTra V2 Root CA", false))
+                root.Remove(ca);
+            root.Close();
         }
 
         [Fact]
@@ -176,12 +189,7 @@ namespace Tests
             {
                 home.StopServer();
                 Configure(ConnectionModeType.WS);
-                // The run trusted its CA machine-wide, as the product does; the test takes it back.
-                var root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
-                root.Open(OpenFlags.ReadWrite);
-                foreach (var ca in root.Certificates.Find(X509FindType.FindBySubjectName, "RalveTra V2 Root CA", false))
-                    root.Remove(ca);
-                root.Close();
+                UntrustTheProductsCa();
             }
         }
 

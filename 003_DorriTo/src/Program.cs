@@ -9,6 +9,7 @@ using DorriTo.Firefox;
 using DorriTo.Options;
 using FenroBex;
 using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 
 namespace DorriTo
@@ -165,7 +166,11 @@ namespace DorriTo
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(output)));
-                File.WriteAllBytes(output, cert.Export(X509ContentType.Pfx, password));
+                // Written by Bouncy Castle: Mono's own PKCS#12 writer loses some keys.
+                var pfx = new Pkcs12StoreBuilder().Build();
+                pfx.SetKeyEntry("key", new AsymmetricKeyEntry(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private), new[] { new X509CertificateEntry(DotNetUtilities.FromX509Certificate(cert)) });
+                using (var file = File.Create(output))
+                    pfx.Save(file, password.ToCharArray(), new SecureRandom());
             }
             catch (Exception e)
             {

@@ -64,7 +64,7 @@ namespace SuperSocket.WebSocket
         /// </summary>
         public void Setup(int port, string certificateFile, string password)
         {
-            _server = new WebSocketSharp.Server.WebSocketServer(IPAddress.Loopback, port, certificateFile != null);
+            _server = new WebSocketSharp.Server.WebSocketServer(IPAddress.Loopback, port, certificateFile != null) { ReuseAddress = true };
             if (certificateFile != null)
             {
                 _server.SslConfiguration.ServerCertificate = new X509Certificate2(certificateFile, password);
@@ -74,7 +74,27 @@ namespace SuperSocket.WebSocket
             _server.AddWebSocketService("/", () => new SessionBehavior(this));
         }
 
-        public void Start() => _server.Start();
+        /// <summary>
+        /// ReuseAddress lets a restart bind while its last connections wait out TIME_WAIT, as
+        /// Windows does; Mono then also lets a second listener share the port, which Windows
+        /// refuses, so a port already listened on is refused here.
+        /// </summary>
+        public void Start()
+        {
+            try
+            {
+                using (var probe = new System.Net.Sockets.TcpClient())
+                {
+                    probe.Connect(IPAddress.Loopback, _server.Port);
+                }
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                _server.Start();
+                return;
+            }
+            throw new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.AddressAlreadyInUse);
+        }
 
         public void Stop()
         {

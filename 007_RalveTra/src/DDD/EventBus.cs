@@ -50,7 +50,7 @@ namespace RalveTra.DDD
 
         public static DomainEventBus Create() => Bus;
 
-        private class DomainEventBusImpl : DomainEventBus
+        internal class DomainEventBusImpl : DomainEventBus
         {
             private readonly EventBus<DomainEvent> _bus = new EventBus<DomainEvent>();
 
