@@ -37,7 +37,7 @@ namespace Tests
         /// <summary>
         /// GalneLio's settings with another licence.
         /// </summary>
-        private class LicensedSettings : Settings
+        internal class LicensedSettings : Settings
         {
             public LicensedSettings(Settings product, LicenseInfo license)
             {

@@ -32,6 +32,19 @@ namespace RalveTra
             _viewEventBus.Subscribe<VersionUpdateTrigged>(ViewEventHandler);
         }
         
+        /// <summary>
+        /// FormMain makes this window once, so closing it hides it for the next update check.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                Hide();
+            }
+        }
+
         private void FormAutoUpdater_Load(object sender, EventArgs e)
         {
         }

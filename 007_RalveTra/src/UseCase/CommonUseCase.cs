@@ -424,8 +424,8 @@ namespace RalveTra.UseCase
         }
 
         /// <summary>
-        /// Returns the first Modulus found two levels under KeyInfo in a root-level Signature, or
-        /// an empty string if none exists.
+        /// Returns the first Modulus found under KeyInfo/KeyValue/RSAKeyValue in a root-level
+        /// Signature, or an empty string if none exists.
         /// </summary>
         private string GetPubliKey(XDocument xdoc)
         {
@@ -437,9 +437,8 @@ namespace RalveTra.UseCase
                     {
                         if (xSignatureElement.Name.LocalName == "KeyInfo")
                         {
-                            // Modulus sits inside KeyValue/RSAKeyValue. Elements().Elements()
-                            // reaches the RSAKeyValue children but not deeper.
-                            foreach (XElement xKeyInfoElement in xSignatureElement.Elements().Elements())
+                            // Modulus sits inside KeyValue/RSAKeyValue, three levels down.
+                            foreach (XElement xKeyInfoElement in xSignatureElement.Elements().Elements().Elements())
                             {
                                 if (xKeyInfoElement.Name.LocalName == "Modulus")
                                 {

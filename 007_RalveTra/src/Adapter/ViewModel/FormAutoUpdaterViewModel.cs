@@ -56,6 +56,8 @@ namespace RalveTra.Adapter.ViewModel
             DownloadUrls = output.DownloadUrls;
             CheckSum = output.CheckSum;
             FilePath = Path.Combine(Path.GetTempPath(), output.FileName);
+            // Each check tells its version, the same one again too.
+            _version = null;
             Version = output.Version;
         }
 

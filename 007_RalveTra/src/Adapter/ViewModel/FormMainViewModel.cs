@@ -1,12 +1,14 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using AlteVia.Common;
 using DorriTo;
 using Infralution.Localization;
 using RalveTra.DDD;
 using RalveTra.Entity.Event;
 using RalveTra.UseCase;
+using RalveTra.View.Event;
 
 namespace RalveTra.Adapter.ViewModel
 {
@@ -17,6 +19,7 @@ namespace RalveTra.Adapter.ViewModel
     class FormMainViewModel : ViewModelBase
     {
         private readonly Settings _settings;
+        private readonly VersionCheckSchedule _versionCheckSchedule;
 
         string _productTitle;
         public string ProductTitle
@@ -63,6 +66,7 @@ namespace RalveTra.Adapter.ViewModel
             domainEventBus.Subscribe<AutoStartChanged>(e => SetAutoStart(e.AutoStart == AutoStartState.Always));
 
             var output = launchUseCase.Execute(new LaunchInput(settings));
+            _versionCheckSchedule = new VersionCheckSchedule(new SystemConfigRepositoryImpl(), domainEventBus, ViewEventBusFactory.Create(), SynchronizationContext.Current);
             ProductTitle = output.ProductTitle;
             InSystemTrayWhenClosed = output.InSystemTrayWhenClosed;
             ApplyLanguage(output.Language, output.IsDefaultLanguage);

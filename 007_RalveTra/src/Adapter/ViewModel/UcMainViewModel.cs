@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using RalveTra.DDD;
 using RalveTra.Entity;
 using RalveTra.Entity.Event;
@@ -17,6 +18,7 @@ namespace RalveTra.Adapter.ViewModel
         private readonly ServerUseCase _serverUseCase;
         private readonly SystemConfigRepository _systemConfigRepository;
         private readonly DomainEventBus _domainEventBus;
+        private readonly SynchronizationContext _windowContext = SynchronizationContext.Current;
 
         ServerStatus? _serverStatusChanged;
         /// <summary>
@@ -101,7 +103,7 @@ namespace RalveTra.Adapter.ViewModel
                 DataEndReceived = message => _domainEventBus.Post(new ServerDataEndReceived()),
                 EventMessageReceived = message => _domainEventBus.PostAll(new SystemLog(message)),
                 URLWhitelistChanged = SaveURLWhitelist,
-                AutoUpdateChecked = metaInfo => ViewEventBusFactory.Create().Post(new VersionUpdateTrigged(metaInfo))
+                AutoUpdateChecked = metaInfo => ViewEventBusFactory.Create().Post(new VersionUpdateTrigged(metaInfo), _windowContext)
             });
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using RalveTra.DDD;
 
 namespace RalveTra.View.Event
@@ -22,6 +23,20 @@ namespace RalveTra.View.Event
             public void Subscribe<T>(Action<T> handler) where T : ViewEvent => _bus.Subscribe(handler);
 
             public void Unsubscribe<T>(Action<T> handler) where T : ViewEvent => _bus.Unsubscribe(handler);
+        }
+    }
+
+    internal static class ViewEventBusExtensions
+    {
+        /// <summary>
+        /// Posts on the thread of that context (the window's), or on this one where there is none.
+        /// </summary>
+        public static void Post(this ViewEventBus bus, ViewEvent viewEvent, SynchronizationContext context)
+        {
+            if (context == null)
+                bus.Post(viewEvent);
+            else
+                context.Post(state => bus.Post(viewEvent), null);
         }
     }
 
