@@ -23,17 +23,8 @@ namespace Tests
     /// The GUI's classes as GalneLio joins them: its settings, the stored configuration, the home
     /// page's view model with the real server manager.
     /// </summary>
-    public class GuiTests
+    public class GuiTests : GalneLioTestBase
     {
-        private readonly BelderelSettings _product = new BelderelSettings(false);
-        private readonly SystemConfigRepositoryImpl _repository = new SystemConfigRepositoryImpl();
-        private readonly DomainEventBus _bus = new DomainEventBusFactory.DomainEventBusImpl();
-
-        public GuiTests()
-        {
-            new LoggerConfigurationImpl(_product);
-        }
-
         /// <summary>
         /// GalneLio's settings with another licence.
         /// </summary>
@@ -67,30 +58,11 @@ namespace Tests
             }
         }
 
-        private UcMainViewModel HomePage(Settings settings) =>
-            new UcMainViewModel(settings, new ServerUseCaseImpl(settings, _repository, new ServerManagerImpl(), _bus), _repository, _bus);
-
         private void Configure(ConnectionModeType connectionMode)
         {
             var config = _repository.get();
             config.ChangeConnectionMode(connectionMode);
             _repository.Save(config);
-        }
-
-        internal static bool Listening(int port)
-        {
-            try
-            {
-                using (var client = new TcpClient())
-                {
-                    client.Connect(IPAddress.Loopback, port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
         }
 
         /// <summary>
@@ -125,13 +97,7 @@ namespace Tests
             {
                 home.StartServer();
                 Assert.Equal(ServerStatus.Online, home.ServerStatusChanged);
-                var client = new AlteVia.Client.WsClient("ws://127.0.0.1:17222");
-                var answer = new System.Threading.Tasks.TaskCompletionSource<string>();
-                client.MessageReceived += (sender, message, session) => answer.TrySetResult(message);
-                client.Send("{\"MethodSelect\":\"HexToBase64\",\"ComUtilsPara\":{\"HexString\":\"0102FF\"}}");
-                Assert.True(answer.Task.Wait(10000));
-                Assert.Contains("\"Message\":\"AQL/\"", answer.Task.Result);
-                client.Dispose();
+                Assert.Contains("\"Message\":\"AQL/\"", Request("{\"MethodSelect\":\"HexToBase64\",\"ComUtilsPara\":{\"HexString\":\"0102FF\"}}"));
 
                 home.StopServer();
                 Assert.Equal(ServerStatus.Offline, home.ServerStatusChanged);

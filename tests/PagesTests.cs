@@ -22,22 +22,16 @@ namespace Tests
     /// <summary>
     /// The pages below the home page, through their view models and use cases as GalneLio joins them.
     /// </summary>
-    public class PagesTests : IClassFixture<TokenFixture>
+    public class PagesTests : GalneLioTestBase, IClassFixture<TokenFixture>
     {
         private readonly TokenFixture _token;
-        private readonly BelderelSettings _product = new BelderelSettings(false);
-        private readonly SystemConfigRepositoryImpl _repository = new SystemConfigRepositoryImpl();
-        private readonly DomainEventBus _bus = new DomainEventBusFactory.DomainEventBusImpl();
 
         public PagesTests(TokenFixture token)
         {
             _token = token;
-            new LoggerConfigurationImpl(_product);
         }
 
         private UcSettingsViewModel SettingsPage() => new UcSettingsViewModel(_product, new GetSystemConfigUseCaseImpl(_repository), new UpdateSystemConfigUseCaseImpl(_repository, _bus));
-
-        private UcMainViewModel HomePage() => new UcMainViewModel(_product, new ServerUseCaseImpl(_product, _repository, new ServerManagerImpl(), _bus), _repository, _bus);
 
         private static IEnumerable<string> Texts(Control control) => new[] { control.Text }.Concat(control.Controls.Cast<Control>().SelectMany(Texts));
 
@@ -45,7 +39,7 @@ namespace Tests
         public void SavedSettingsAreStoredAndTakeEffect()
         {
             var window = new FormMainViewModel(_product, new LaunchUseCaseImpl(_repository, new LoggerConfigurationImpl(_product), _bus), _bus);
-            var home = HomePage();
+            var home = HomePage(_product);
             var starts = 0;
             Action<ServerStarted> started = e => starts++;
             _bus.Subscribe(started);
@@ -82,7 +76,7 @@ namespace Tests
                 page.ConnectionMode = ConnectionModeType.Both;
                 page.Save();
                 Assert.Equal(2, starts);
-                Assert.True(GuiTests.Listening(17240));
+                Assert.True(Listening(17240));
             }
             finally
             {
@@ -126,7 +120,7 @@ namespace Tests
             Assert.DoesNotContain("http://pages.example", _repository.get().URLWhitelist);
 
             page.SetFilter(true);
-            var home = HomePage();
+            var home = HomePage(_product);
             try
             {
                 home.StartServer();
@@ -161,16 +155,11 @@ namespace Tests
             Assert.Empty(log.Logs);
 
             log.IsPrintDebugLog = true;
-            var home = HomePage();
+            var home = HomePage(_product);
             try
             {
                 home.StartServer();
-                var client = new AlteVia.Client.WsClient("ws://127.0.0.1:17222");
-                var answer = new System.Threading.Tasks.TaskCompletionSource<string>();
-                client.MessageReceived += (sender, message, session) => answer.TrySetResult(message);
-                client.Send("{\"MethodSelect\":\"HexToBase64\",\"ComUtilsPara\":{\"HexString\":\"00\"}}");
-                Assert.True(answer.Task.Wait(10000));
-                client.Dispose();
+                Request("{\"MethodSelect\":\"HexToBase64\",\"ComUtilsPara\":{\"HexString\":\"00\"}}");
             }
             finally
             {

@@ -21,17 +21,8 @@ namespace Tests
     /// <summary>
     /// The update check: the description's rules, the schedule and the API's CheckNewVersion.
     /// </summary>
-    public class UpdateTests
+    public class UpdateTests : GalneLioTestBase
     {
-        private readonly BelderelSettings _product = new BelderelSettings(false);
-        private readonly SystemConfigRepositoryImpl _repository = new SystemConfigRepositoryImpl();
-        private readonly DomainEventBus _bus = new DomainEventBusFactory.DomainEventBusImpl();
-
-        public UpdateTests()
-        {
-            new LoggerConfigurationImpl(_product);
-        }
-
         private static string Description(string product, string version, RSA key, string modulus = null)
         {
             var doc = new XmlDocument();
@@ -127,17 +118,11 @@ namespace Tests
 
         private int CheckNewVersion(Settings settings)
         {
-            var home = new UcMainViewModel(settings, new ServerUseCaseImpl(settings, _repository, new ServerManagerImpl(), _bus), _repository, _bus);
+            var home = HomePage(settings);
             home.StartServer();
             try
             {
-                var client = new AlteVia.Client.WsClient("ws://127.0.0.1:17222");
-                var answer = new System.Threading.Tasks.TaskCompletionSource<string>();
-                client.MessageReceived += (sender, message, session) => answer.TrySetResult(message);
-                client.Send("{\"MethodSelect\":\"CheckNewVersion\"}");
-                Assert.True(answer.Task.Wait(10000));
-                client.Dispose();
-                return Newtonsoft.Json.JsonConvert.DeserializeObject<AlteVia.JsonPara.ApiPara>(answer.Task.Result).RV;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<AlteVia.JsonPara.ApiPara>(Request("{\"MethodSelect\":\"CheckNewVersion\"}")).RV;
             }
             finally
             {

@@ -42,22 +42,6 @@ namespace Tests
             return port;
         }
 
-        private static bool Listening(int port)
-        {
-            try
-            {
-                using (var client = new TcpClient())
-                {
-                    client.Connect(IPAddress.Loopback, port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
-
         private WsServer Server(int port, WsServerStartInfo startInfo, WsServerConfig.WsServerSSLCertConfig ssl = null)
         {
             var server = WsServer.CreateWsServer(ssl == null ? new WsServerConfig("WsServer", port) : new WsServerConfig("WssServer", port, ssl));
@@ -117,7 +101,7 @@ namespace Tests
             {
                 service.Stop();
             }
-            Assert.False(Listening(port));
+            Assert.False(GalneLioTestBase.Listening(port));
             service.Stop();
         }
 
