@@ -154,18 +154,19 @@ namespace Tests
             var port = FreePort();
             var startInfo = StartInfo("HexToBase64");
             startInfo.IpFilter = true;
-            startInfo.IpWhiteList = "http://listed.example";
+            startInfo.IpWhiteList = "http://listed.example,127.0.0.1";
             var server = Server(port, startInfo);
             string changed = null;
             server.IpWhiteListChanged += list => changed = list;
             var url = $"ws://127.0.0.1:{port}";
 
             Assert.Equal("AQL/", Call(url, HexToBase64(), "http://listed.example").Message);
+            Assert.Equal("AQL/", Call(url, HexToBase64(), "http://127.0.0.1:8080").Message);
 
             var always = Dialogs.Answer<FormWhiteList>(form => form.DialogResult = DialogResult.OK);
             Assert.Equal("AQL/", Call(url, HexToBase64(), "http://new.example").Message);
             always.Wait();
-            Assert.Equal("http://listed.example,http://new.example", changed);
+            Assert.Equal("http://listed.example,127.0.0.1,http://new.example", changed);
             Assert.Equal("AQL/", Call(url, HexToBase64(), "http://new.example").Message);
 
             var deny = Dialogs.Answer<FormWhiteList>(form => form.DialogResult = DialogResult.Cancel);

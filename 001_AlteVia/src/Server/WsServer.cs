@@ -119,8 +119,10 @@ namespace AlteVia.Server
         {
             if (!StartInfo.IpFilter || string.IsNullOrEmpty(origin) || origin.StartsWith("ws", StringComparison.OrdinalIgnoreCase))
                 return true;
+            // An entry is an origin, or a host (an address) that any of its origins may use.
             var whiteList = StartInfo.IpWhiteList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(u => u.Trim()).ToList();
-            if (whiteList.Any(u => string.Equals(u.TrimEnd('/'), origin.TrimEnd('/'), StringComparison.OrdinalIgnoreCase)))
+            var host = Uri.TryCreate(origin, UriKind.Absolute, out var uri) ? uri.Host : origin;
+            if (whiteList.Any(u => string.Equals(u.TrimEnd('/'), u.Contains("://") ? origin.TrimEnd('/') : host, StringComparison.OrdinalIgnoreCase)))
                 return true;
 
             var choice = WhiteListChoice.Deny;
