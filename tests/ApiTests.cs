@@ -16,6 +16,7 @@ using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using Xunit;
+using static Tests.Cms;
 
 namespace Tests
 {
@@ -41,23 +42,13 @@ namespace Tests
 
         private static ApiPara Para() => new ApiPara { ServerStartInfo = new WsServerStartInfo() };
 
-        private static string Hex(byte[] data) => BitConverter.ToString(data).Replace("-", "");
-
-        private static byte[] Bytes(string hex) => Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(2 * i, 2), 16)).ToArray();
-
         private static void Ok(ApiPara answer)
         {
             Assert.False(answer.IsError, answer.Message);
             Assert.Equal(0, answer.RV);
         }
 
-        private static CmsSignedData Verified(string hexCms, byte[] detachedContent = null)
-        {
-            var signed = detachedContent == null ? new CmsSignedData(Bytes(hexCms)) : new CmsSignedData(new CmsProcessableByteArray(detachedContent), Bytes(hexCms));
-            foreach (SignerInformation signer in signed.GetSignerInfos().GetSigners())
-                Assert.True(signer.Verify(signed.GetCertificates("Collection").GetMatches(signer.SignerID).Cast<Org.BouncyCastle.X509.X509Certificate>().Single()));
-            return signed;
-        }
+        private static CmsSignedData Verified(string hexCms, byte[] detachedContent = null) => Cms.Verified(Cms.Bytes(hexCms), detachedContent);
 
         private static string Content(CmsSignedData signed) => Encoding.Default.GetString((byte[])signed.SignedContent.GetContent());
 

@@ -22,9 +22,6 @@ namespace Tests
 
         public void Dispose() => TokenFixture.Remove();
 
-        private static bool Verifies(CmsSignedData signed) =>
-            signed.GetSignerInfos().GetSigners().Cast<SignerInformation>().All(s => s.Verify(signed.GetCertificates("Collection").GetMatches(s.SignerID).Cast<Org.BouncyCastle.X509.X509Certificate>().Single()));
-
         private JalterioPKCS11Class LoggedInToken()
         {
             var p11 = new JalterioPKCS11Class();
@@ -70,16 +67,15 @@ namespace Tests
             var data = _utils.UnicodeToHexString("sign me");
             var signedHex = p11.EncodeP7SignedDataByTokenHexWithCertChain(1, 7, data, 0);
             Assert.Equal(0, p11.GetLastRV());
-            var signed = new CmsSignedData(_utils.HexStringToBinary(signedHex));
-            Assert.True(Verifies(signed));
+            var signed = Cms.Verified(_utils.HexStringToBinary(signedHex));
             Assert.Equal("sign me", Encoding.Default.GetString((byte[])signed.SignedContent.GetContent()));
             Assert.Equal(_token.Certificate.RawData, _utils.HexStringToBinary(_utils.DecodeCMSSignedDataGetCert(signedHex)));
             Assert.Equal(p11.GetCorrespondingCertValueHex(), _utils.DecodeCMSSignedDataGetCert(signedHex));
             Assert.Equal(256, _utils.HexStringToBinary(_utils.DecodeCMSSignedDataGetSignature(signedHex)).Length);
 
             var digest = DigestUtilities.CalculateDigest("SHA-256", Encoding.ASCII.GetBytes("content"));
-            var detached = p11.EncodeP7SignedDigestByTokenHex(1, 7, BitConverter.ToString(digest).Replace("-", ""));
-            Assert.True(Verifies(new CmsSignedData(new CmsProcessableByteArray(Encoding.ASCII.GetBytes("content")), _utils.HexStringToBinary(detached))));
+            var detached = p11.EncodeP7SignedDigestByTokenHex(1, 7, Cms.Hex(digest));
+            Cms.Verified(_utils.HexStringToBinary(detached), Encoding.ASCII.GetBytes("content"));
         }
 
         [Fact]
@@ -125,7 +121,7 @@ namespace Tests
         public void DecodesACertificate()
         {
             var cert = new JalterioCertificateClass();
-            Assert.Equal(0, cert.Init(BitConverter.ToString(_token.Certificate.RawData).Replace("-", "")));
+            Assert.Equal(0, cert.Init(Cms.Hex(_token.Certificate.RawData)));
             Assert.Equal(3, cert.GetCertVersion());
             Assert.Equal(_token.Certificate.SerialNumber.TrimStart('0'), cert.GetCertSerialNumberHex().TrimStart('0'));
             Assert.Contains("CN=Token User", _utils.HexStringToUnicode(cert.GetCertSubjectUTF8StringHex()));

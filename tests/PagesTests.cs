@@ -126,17 +126,7 @@ namespace Tests
                 home.StartServer();
                 var always = Dialogs.Answer<FormWhiteList>(form => form.DialogResult = DialogResult.OK);
                 // A page's origin is asked about.
-                using (var socket = new System.Net.WebSockets.ClientWebSocket())
-                {
-                    socket.Options.SetRequestHeader("Origin", "http://asked.example");
-                    socket.ConnectAsync(new Uri("ws://127.0.0.1:17222"), System.Threading.CancellationToken.None).Wait();
-                    var request = System.Text.Encoding.UTF8.GetBytes("{\"MethodSelect\":\"HexToBase64\",\"ComUtilsPara\":{\"HexString\":\"00\"}}");
-                    socket.SendAsync(new ArraySegment<byte>(request), System.Net.WebSockets.WebSocketMessageType.Text, true, System.Threading.CancellationToken.None).Wait();
-                    var buffer = new byte[8192];
-                    var received = socket.ReceiveAsync(new ArraySegment<byte>(buffer), System.Threading.CancellationToken.None);
-                    Assert.True(received.Wait(20000));
-                    Assert.Contains("\"RV\":0,", System.Text.Encoding.UTF8.GetString(buffer, 0, received.Result.Count));
-                }
+                Assert.Contains("\"RV\":0,", WsServerTests.Send("ws://127.0.0.1:17222", "{\"MethodSelect\":\"HexToBase64\",\"ComUtilsPara\":{\"HexString\":\"00\"}}", "http://asked.example"));
                 always.Wait();
                 Assert.Contains("http://asked.example", _repository.get().URLWhitelist);
             }

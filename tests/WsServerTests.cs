@@ -56,7 +56,7 @@ namespace Tests
         /// <summary>
         /// Sends one request as a page of that origin would, and returns the answer.
         /// </summary>
-        private static string Send(string url, string request, string origin = null)
+        internal static string Send(string url, string request, string origin = null)
         {
             using (var socket = new ClientWebSocket())
             {
@@ -112,7 +112,7 @@ namespace Tests
             Server(port, StartInfo("RsaSignedDataUseCn"));
             _token.Insert();
             var import = new ApiPara();
-            import.ComMSCapiPara.HexPfx = BitConverter.ToString(File.ReadAllBytes(_token.Pfx)).Replace("-", "");
+            import.ComMSCapiPara.HexPfx = Cms.Hex(File.ReadAllBytes(_token.Pfx));
             import.ComMSCapiPara.PfxPassword = TokenFixture.Pin;
             Assert.Equal(0, ApiMS.StoreImportPFX(import).RV);
             try
@@ -123,14 +123,14 @@ namespace Tests
                 request.ComMSCapiPara.Data2BSignHex = "48656C6C6F";
                 var answer = Call($"ws://127.0.0.1:{port}", request);
                 Assert.False(answer.IsError, answer.Message);
-                var signed = new CmsSignedData(FromHex(answer.Message));
+                var signed = new CmsSignedData(Cms.Bytes(answer.Message));
                 foreach (SignerInformation signer in signed.GetSignerInfos().GetSigners())
                     Assert.True(signer.Verify(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(_token.Certificate.RawData)));
             }
             finally
             {
                 var delete = new ApiPara();
-                delete.ComMSCapiPara.HexIssuerDER = BitConverter.ToString(_token.Certificate.IssuerName.RawData).Replace("-", "");
+                delete.ComMSCapiPara.HexIssuerDER = Cms.Hex(_token.Certificate.IssuerName.RawData);
                 delete.ComMSCapiPara.HexCertSN = _token.Certificate.SerialNumber;
                 ApiMS.DeleteKeyAndCertCAPI(delete);
                 TokenFixture.Remove();
@@ -140,13 +140,6 @@ namespace Tests
             Assert.Equal(13, JsonConvert.DeserializeObject<ApiPara>(Send($"ws://127.0.0.1:{port}", "{not json")).RV);
         }
 
-        private static byte[] FromHex(string hex)
-        {
-            var data = new byte[hex.Length / 2];
-            for (var i = 0; i < data.Length; i++)
-                data[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
-            return data;
-        }
 
         [Fact]
         public void AnOriginOffTheWhiteListIsAskedAbout()

@@ -273,11 +273,20 @@ namespace DorriTo
 		{
 			// Goes through PKCS#12: a PrivateKey setter throws under Mono, and CopyWithPrivateKey
 			// there loses some keys.
+			return new X509Certificate2(ToPkcs12(subjectKeyPair.Private, certificate, "", random), "", X509KeyStorageFlags.Exportable);
+		}
+
+		/// <summary>
+		/// The certificate and its key as PKCS#12 written by Bouncy Castle: Mono's own PKCS#12
+		/// writer loses some keys.
+		/// </summary>
+		internal static byte[] ToPkcs12(AsymmetricKeyParameter privateKey, Org.BouncyCastle.X509.X509Certificate certificate, string password, SecureRandom random)
+		{
 			var store = new Pkcs12StoreBuilder().Build();
-			store.SetKeyEntry("key", new AsymmetricKeyEntry(subjectKeyPair.Private), new[] { new X509CertificateEntry(certificate) });
+			store.SetKeyEntry("key", new AsymmetricKeyEntry(privateKey), new[] { new X509CertificateEntry(certificate) });
 			var pfx = new System.IO.MemoryStream();
-			store.Save(pfx, new char[0], random);
-			return new X509Certificate2(pfx.ToArray(), "", X509KeyStorageFlags.Exportable);
+			store.Save(pfx, password.ToCharArray(), random);
+			return pfx.ToArray();
 		}
 
 		private static AsymmetricKeyParameter AsymmetricAlgorithmToAsymmetricKeyParameter(AsymmetricAlgorithm privateKey)

@@ -9,7 +9,6 @@ using DorriTo.Firefox;
 using DorriTo.Options;
 using FenroBex;
 using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 
 namespace DorriTo
@@ -166,11 +165,7 @@ namespace DorriTo
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(output)));
-                // Written by Bouncy Castle: Mono's own PKCS#12 writer loses some keys.
-                var pfx = new Pkcs12StoreBuilder().Build();
-                pfx.SetKeyEntry("key", new AsymmetricKeyEntry(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private), new[] { new X509CertificateEntry(DotNetUtilities.FromX509Certificate(cert)) });
-                using (var file = File.Create(output))
-                    pfx.Save(file, password.ToCharArray(), new SecureRandom());
+                File.WriteAllBytes(output, BouncyUtil.ToPkcs12(DotNetUtilities.GetKeyPair(cert.PrivateKey).Private, DotNetUtilities.FromX509Certificate(cert), password, new SecureRandom()));
             }
             catch (Exception e)
             {
