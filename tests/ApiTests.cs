@@ -189,7 +189,7 @@ namespace Tests
             Assert.True(request.Verify());
 
             // The token's key issues the certificate the request asks for.
-            var issuerKey = DotNetUtilities.GetRsaKeyPair((System.Security.Cryptography.RSA)new X509Certificate2(_token.Pfx, TokenFixture.Pin, X509KeyStorageFlags.Exportable).PrivateKey).Private;
+            var issuerKey = _token.Key;
             var generator = new X509V3CertificateGenerator();
             generator.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.ValueOf(DateTime.Now.Ticks));
             generator.SetIssuerDN(new X509Name("CN=Token User"));
@@ -228,7 +228,7 @@ namespace Tests
         {
             // A PKCS#12 as Windows writes them: key and certificate under one alias.
             var cert = new X509CertificateParser().ReadCertificate(_token.Certificate.RawData);
-            var key = DotNetUtilities.GetRsaKeyPair((System.Security.Cryptography.RSA)new X509Certificate2(_token.Pfx, TokenFixture.Pin, X509KeyStorageFlags.Exportable).PrivateKey).Private;
+            var key = _token.Key;
             var store = new Pkcs12StoreBuilder().Build();
             store.SetKeyEntry("user", new AsymmetricKeyEntry(key), new[] { new X509CertificateEntry(cert) });
             var path = Path.Combine(new ProgramRunner().Home, "user.pfx");
@@ -290,9 +290,10 @@ namespace Tests
             Verified(digest.Message, Encoding.ASCII.GetBytes("content"));
 
             var encrypt = P11Para();
-            encrypt.ComPKCS11Para.SKeyAlg = 419;
+            encrypt.ComPKCS11Para.SKeyAlg = 5;
             encrypt.ComPKCS11Para.Data2BEncrypted = "p11 secret";
             Ok(ApiP11.RsaEncryptP11(encrypt));
+            Assert.Equal(CmsEnvelopedGenerator.Aes128Cbc, new CmsEnvelopedData(Bytes(encrypt.Message)).EncryptionAlgOid);
             var decrypt = P11Para();
             decrypt.ComPKCS11Para.HexP7EnvelopedData = encrypt.Message;
             Ok(ApiP11.RsaDecryptP11(decrypt));

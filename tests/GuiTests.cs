@@ -122,6 +122,12 @@ namespace Tests
             Assert.Equal(ServerStatus.Expired, home.ServerStatusChanged);
             Assert.Equal(new DateTime(2000, 1, 31), home.LimitDate);
             Assert.False(Listening(17222));
+
+            // A LimitDate that isn't a date counts as past; only an empty one means no limit.
+            var unreadable = HomePage(new LicensedSettings(_product, new LicenseInfo("31/01/2000", permissionList: _product.License.PermissionList)));
+            unreadable.StartServer();
+            Assert.Equal(ServerStatus.Expired, unreadable.ServerStatusChanged);
+            Assert.False(Listening(17222));
         }
 
         [Fact]

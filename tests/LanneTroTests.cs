@@ -82,7 +82,7 @@ namespace Tests
         public void EnvelopesToTheTokenAndDecryptsBack()
         {
             var p11 = LoggedInToken();
-            foreach (var cipher in new[] { 44, 427 })
+            foreach (var cipher in new[] { 2, 6 })
             {
                 var envelope = p11.EncodeP7EnvelopedDataByTokenHex(1, cipher, _utils.UnicodeToHexString("secret"));
                 Assert.Equal("secret", _utils.HexStringToUnicode(p11.DecodeP7EnvelopedDataByTokenHex(1, envelope)));
@@ -94,7 +94,7 @@ namespace Tests
             Assert.Equal(0, p11.DecodeP7EnvelopedDataByToken_FileToFile(1, Path.Combine(folder, "a.p7e"), Path.Combine(folder, "b.txt")));
             Assert.Equal("file secret", File.ReadAllText(Path.Combine(folder, "b.txt")));
 
-            Assert.Equal("", p11.EncodeP7EnvelopedDataByTokenHex(1, 5, "00"));
+            Assert.Equal("", p11.EncodeP7EnvelopedDataByTokenHex(1, 4, "00"));
             Assert.NotEqual(0, p11.GetLastRV());
         }
 

@@ -69,13 +69,17 @@ namespace Tests
                 Assert.Equal("zh-TW", Helper.ServerLanguage.Name);
                 Assert.Equal(page.InSystemTrayWhenClosed, window.InSystemTrayWhenClosed);
 
-                // A server setting restarts the running server with it.
+                // A server setting restarts the running server with it, and the home page tells so.
+                var told = 0;
+                home.PropertyChanged += (sender, e) => told += e.PropertyName == nameof(home.ServerStatusChanged) ? 1 : 0;
                 page = SettingsPage();
                 page.ServerMode = ServerModeType.BridgeSlave;
                 page.ServerMode = ServerModeType.Normal;
                 page.ConnectionMode = ConnectionModeType.Both;
                 page.Save();
                 Assert.Equal(2, starts);
+                Assert.Equal(1, told);
+                Assert.Equal(ConnectionModeType.Both, home.ConnectionMode);
                 Assert.True(Listening(17240));
             }
             finally

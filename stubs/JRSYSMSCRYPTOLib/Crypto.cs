@@ -68,6 +68,23 @@ namespace JRSYSMSCRYPTOLib
         }
 
         /// <summary>
+        /// The PKCS#11 wrapper's own numbering: 1 DES, 2 3DES, 3 RC2, 5 AES-128, 6 AES-256 (CBC). 4 RC4
+        /// has no CMS cipher that other readers take.
+        /// </summary>
+        public static string P11CipherOid(int sKeyAlg)
+        {
+            switch (sKeyAlg)
+            {
+                case 1: return OiwObjectIdentifiers.DesCbc.Id;
+                case 2: return CmsEnvelopedGenerator.DesEde3Cbc;
+                case 3: return CmsEnvelopedGenerator.RC2Cbc;
+                case 5: return CmsEnvelopedGenerator.Aes128Cbc;
+                case 6: return CmsEnvelopedGenerator.Aes256Cbc;
+                default: throw new ArgumentException("Unknown cipher " + sKeyAlg);
+            }
+        }
+
+        /// <summary>
         /// CMS SignedData over the content, or over a digest already made (always detached then).
         /// </summary>
         public static byte[] Sign(AsymmetricKeyParameter key, BcCertificate signer, IEnumerable<BcCertificate> certs, int digestAlgId, byte[] content, byte[] digest, bool detached)
@@ -88,6 +105,29 @@ namespace JRSYSMSCRYPTOLib
             var certSet = new DerSet(certs.Select(c => (Asn1Encodable)X509CertificateStructure.GetInstance(c.GetEncoded())).ToArray());
             var signedData = new SignedData(new DerSet(digestAlg), encapsulated, certSet, null, new DerSet(signerInfo));
             return new ContentInfo(CmsObjectIdentifiers.SignedData, signedData).GetDerEncoded();
+        }
+
+        /// <summary>
+        /// A PKCS#12's certificates, each with its private key where the file holds one. Bouncy Castle
+        /// opens every encryption (PBES2/AES as well as the older ones); a wrong password throws.
+        /// </summary>
+        public static List<KeyValuePair<BcCertificate, AsymmetricKeyParameter>> ReadPfx(byte[] pfx, string password)
+        {
+            var store = new Pkcs12Store(new System.IO.MemoryStream(pfx), (password ?? "").ToCharArray());
+            var entries = new List<KeyValuePair<BcCertificate, AsymmetricKeyParameter>>();
+            // Key entries first, so a certificate that is also a chain's or its own entry keeps its key.
+            foreach (var alias in store.Aliases.Cast<string>().OrderBy(a => !store.IsKeyEntry(a)).ToList())
+            {
+                var key = store.IsKeyEntry(alias) ? store.GetKey(alias).Key : null;
+                foreach (var cert in key == null ? new[] { store.GetCertificate(alias) } : store.GetCertificateChain(alias))
+                {
+                    if (!entries.Any(e => e.Key.Equals(cert.Certificate)))
+                        entries.Add(new KeyValuePair<BcCertificate, AsymmetricKeyParameter>(cert.Certificate, key));
+                    // Only the chain's first certificate is the key's.
+                    key = null;
+                }
+            }
+            return entries;
         }
 
         public static SignedData ReadSignedData(byte[] cms) => SignedData.GetInstance(ContentInfo.GetInstance(Asn1Object.FromByteArray(cms)).Content);
@@ -112,11 +152,13 @@ namespace JRSYSMSCRYPTOLib
                 .All(s => certs.GetMatches(s.SignerID).Cast<BcCertificate>().Any(s.Verify));
         }
 
-        public static byte[] Envelope(BcCertificate recipient, int cipherNid, byte[] data)
+        public static byte[] Envelope(BcCertificate recipient, int cipherNid, byte[] data) => Envelope(recipient, CipherOid(cipherNid), data);
+
+        public static byte[] Envelope(BcCertificate recipient, string cipherOid, byte[] data)
         {
             var generator = new CmsEnvelopedDataGenerator();
             generator.AddKeyTransRecipient(recipient);
-            return generator.Generate(new CmsProcessableByteArray(data), CipherOid(cipherNid)).GetEncoded();
+            return generator.Generate(new CmsProcessableByteArray(data), cipherOid).GetEncoded();
         }
 
         /// <summary>

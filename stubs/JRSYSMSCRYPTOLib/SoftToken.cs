@@ -64,19 +64,13 @@ namespace JRSYSMSCRYPTOLib
 
         public static string CommonName(BcCertificate cert) => cert.SubjectDN.GetValueList(X509Name.CN).Cast<string>().FirstOrDefault() ?? cert.SubjectDN.ToString();
 
-        /// <summary>
-        /// Read by Mono's own PKCS#12 reader, which takes every file Mono writes.
-        /// </summary>
         public void ImportPfx(byte[] pfx, string password, string certLabel, string keyLabel)
         {
-            var certs = new System.Security.Cryptography.X509Certificates.X509Certificate2Collection();
-            certs.Import(pfx, password, System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.Exportable);
-            foreach (var cert in certs)
+            foreach (var entry in Crypto.ReadPfx(pfx, password))
             {
-                var bcCert = DotNetUtilities.FromX509Certificate(cert);
-                if (cert.HasPrivateKey)
-                    Keys.Add(new KeyValuePair<string, AsymmetricCipherKeyPair>(keyLabel ?? CommonName(bcCert), DotNetUtilities.GetRsaKeyPair((System.Security.Cryptography.RSA)cert.PrivateKey)));
-                AddCertificate(certLabel ?? CommonName(bcCert), bcCert);
+                if (entry.Value != null)
+                    Keys.Add(new KeyValuePair<string, AsymmetricCipherKeyPair>(keyLabel ?? CommonName(entry.Key), new AsymmetricCipherKeyPair(entry.Key.GetPublicKey(), entry.Value)));
+                AddCertificate(certLabel ?? CommonName(entry.Key), entry.Key);
             }
         }
 

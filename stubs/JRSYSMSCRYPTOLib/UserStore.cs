@@ -6,6 +6,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
+using BcCertificate = Org.BouncyCastle.X509.X509Certificate;
 
 namespace JRSYSMSCRYPTOLib
 {
@@ -115,17 +119,21 @@ namespace JRSYSMSCRYPTOLib
 
         public static void ImportPfx(byte[] pfx, string password)
         {
-            var certs = new X509Certificate2Collection();
+            List<KeyValuePair<BcCertificate, AsymmetricKeyParameter>> entries;
             try
             {
-                certs.Import(pfx, password, X509KeyStorageFlags.Exportable);
+                entries = Crypto.ReadPfx(pfx, password);
             }
-            catch (CryptographicException)
+            catch (Exception)
             {
                 throw new CapiException(CapiException.ERROR_INVALID_PASSWORD);
             }
-            foreach (var cert in certs)
-                Add(cert, cert.HasPrivateKey ? (RSA)cert.PrivateKey : null);
+            foreach (var entry in entries)
+            {
+                var key = entry.Value == null ? null : RSA.Create();
+                key?.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)entry.Value));
+                Add(new X509Certificate2(entry.Key.GetEncoded()), key);
+            }
         }
     }
 }

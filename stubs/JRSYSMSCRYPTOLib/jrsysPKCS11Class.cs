@@ -88,12 +88,13 @@ namespace JRSYSMSCRYPTOLib
 
         public string EncodeP7SignedDigestByTokenCertSN(string HexSN, int DigestAlg, string Digest2BSigned) => Sign(HexSN, DigestAlg, null, Digest2BSigned, false);
 
-        public string EncodeP7EnvelopedDataByTokenHex(int IsSilent, int SKeyAlg, string HexData) => EnvelopeHex(SKeyAlg, HexData);
+        public string EncodeP7EnvelopedDataByTokenHex(int IsSilent, int SKeyAlg, string HexData) =>
+            Run(() => Crypto.ToHex(Crypto.Envelope(Token.Certificate, Crypto.P11CipherOid(SKeyAlg), Crypto.FromHex(HexData))), false);
 
         public string DecodeP7EnvelopedDataByTokenHex(int IsSilent, string HexP7EnvelopedData) => DecryptHex(HexP7EnvelopedData);
 
         public int EncodeP7EnvelopedDataByToken_FileToFile(int IsSilent, int SKeyAlg, string SourceDataFilePath, string P7EnvelopedDataFilePath) =>
-            Run(() => File.WriteAllBytes(P7EnvelopedDataFilePath, Crypto.Envelope(Token.Certificate, SKeyAlg, File.ReadAllBytes(SourceDataFilePath))), false);
+            Run(() => File.WriteAllBytes(P7EnvelopedDataFilePath, Crypto.Envelope(Token.Certificate, Crypto.P11CipherOid(SKeyAlg), File.ReadAllBytes(SourceDataFilePath))), false);
 
         public int DecodeP7EnvelopedDataByToken_FileToFile(int IsSilent, string P7EnvelopedDataFilePath, string DecryptedDataFilePath) =>
             Run(() => File.WriteAllBytes(DecryptedDataFilePath, Decrypt(File.ReadAllBytes(P7EnvelopedDataFilePath))));

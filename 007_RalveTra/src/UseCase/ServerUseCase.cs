@@ -18,7 +18,8 @@ namespace RalveTra.UseCase
 
     /// <summary>
     /// Starts and stops the API server with the stored settings and tells the outcome as domain
-    /// events. Past the licence's LimitDate nothing starts.
+    /// events. Past the licence's LimitDate, or with one that isn't a date, nothing starts; only an
+    /// empty LimitDate means no limit.
     /// </summary>
     public class ServerUseCaseImpl : ServerUseCase
     {
@@ -49,7 +50,8 @@ namespace RalveTra.UseCase
 
         public void Start(ServerEventHandlers eventHandlers)
         {
-            if (DateTime.Now.Date > LimitDate(_settings))
+            var limitDate = LimitDate(_settings);
+            if (limitDate == null ? !string.IsNullOrEmpty(_settings.License.LimitDate) : DateTime.Now.Date > limitDate)
             {
                 _serverManager.Stop();
                 _domainEventBus.Post(new LimitDateExpired());

@@ -75,7 +75,8 @@ namespace RalveTra.Adapter.ViewModel
             ServerMode = config.ServerMode;
             ConnectionMode = config.ConnectionMode;
 
-            domainEventBus.Subscribe<ServerStarted>(e => ServerStatusChanged = ServerStatus.Online);
+            // A restart goes from Online to Online and is told too, so the page shows what the server now serves.
+            domainEventBus.Subscribe<ServerStarted>(e => { _serverStatusChanged = ServerStatus.Online; OnPropertyChanged(nameof(ServerStatusChanged)); });
             domainEventBus.Subscribe<ServerStopped>(e => ServerStatusChanged = ServerStatus.Offline);
             domainEventBus.Subscribe<ServerStartFailed>(e => ServerStatusChanged = ServerStatus.Error);
             domainEventBus.Subscribe<ServerStopFailed>(e => ServerStatusChanged = ServerStatus.Error);

@@ -16,9 +16,14 @@ namespace RalveTra.Adapter.ViewModel
             if (EqualityComparer<T>.Default.Equals(field, value))
                 return false;
             field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            OnPropertyChanged(propertyName);
             return true;
         }
+
+        /// <summary>
+        /// Tells a change that keeps the value, such as a restart that stays Online.
+        /// </summary>
+        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
         public abstract void Save();
     }
