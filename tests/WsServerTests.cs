@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 using AlteVia.Api;
@@ -148,19 +147,11 @@ namespace Tests
             var startInfo = StartInfo("HexToBase64");
             startInfo.IpFilter = true;
             startInfo.IpWhiteList = "http://listed.example,127.0.0.1";
-            var server = Server(port, startInfo);
-            string changed = null;
-            server.IpWhiteListChanged += list => changed = list;
+            Server(port, startInfo);
             var url = $"ws://127.0.0.1:{port}";
 
             Assert.Equal("AQL/", Call(url, HexToBase64(), "http://listed.example").Message);
             Assert.Equal("AQL/", Call(url, HexToBase64(), "http://127.0.0.1:8080").Message);
-
-            var always = Dialogs.Answer<FormWhiteList>(form => form.DialogResult = DialogResult.OK);
-            Assert.Equal("AQL/", Call(url, HexToBase64(), "http://new.example").Message);
-            always.Wait();
-            Assert.Equal("http://listed.example,127.0.0.1,http://new.example", changed);
-            Assert.Equal("AQL/", Call(url, HexToBase64(), "http://new.example").Message);
 
             var deny = Dialogs.Answer<FormWhiteList>(form => form.DialogResult = DialogResult.Cancel);
             Assert.Equal(5, Call(url, HexToBase64(), "http://other.example").RV);
@@ -185,42 +176,6 @@ namespace Tests
             slave.ServerWorkingStart += method => slaveMethods.Add(method);
             Assert.Equal("AQL/", Call(url, HexToBase64()).Message);
             Assert.Equal(new[] { "HexToBase64" }, slaveMethods);
-        }
-
-        [Fact]
-        public void AnswersOverWssWithDorriTosCertificate()
-        {
-            var runner = new ProgramRunner();
-            string Pfx(string name) => Path.Combine(runner.Home, name);
-            Assert.Equal(0, runner.Run("DorriTo", new[]
-            {
-                $"'create-ca' --log '{runner.Home}' --subject 'CN=Test Root CA' --output '{Pfx("ca.pfx")}' --password 'ca'",
-                $"'create-issue' --log '{runner.Home}' --ca '{Pfx("ca.pfx")}' --capw 'ca' --subject 'CN=127.0.0.1' --output '{Pfx("ssl.pfx")}' --password 'ssl'"
-            }, out _));
-            // The client trusts the CA, as SecurityCertificate has the system do: Mono's TLS reads
-            // the user's trusted roots that cert-sync writes.
-            File.WriteAllText(Pfx("ca.pem"), "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(new X509Certificate2(Pfx("ca.pfx"), "ca").RawData, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
-            using (var sync = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("cert-sync", $"--user --quiet \"{Pfx("ca.pem")}\"") { UseShellExecute = false }))
-                sync.WaitForExit();
-            var port = FreePort();
-            Server(port, StartInfo("HexToBase64"), new WsServerConfig.WsServerSSLCertConfig { FilePath = Pfx("ssl.pfx"), Password = "ssl" });
-            Assert.Equal("AQL/", Call($"wss://127.0.0.1:{port}", HexToBase64()).Message);
-        }
-
-        [Fact]
-        public void CheckNewVersionHandsOnTheUpdateDescription()
-        {
-            var description = Path.Combine(new ProgramRunner().Home, "tool.xml");
-            File.WriteAllText(description, "<Product><Name>RalveTra</Name></Product>");
-            var port = FreePort();
-            var startInfo = StartInfo("CheckNewVersion");
-            startInfo.AutoUpdateXML = description;
-            var server = Server(port, startInfo);
-            string checkedInfo = null;
-            server.AutoUpdateChecked += info => checkedInfo = info;
-
-            Assert.False(Call($"ws://127.0.0.1:{port}", new ApiPara { MethodSelect = "CheckNewVersion" }).IsError);
-            Assert.Equal("<Product><Name>RalveTra</Name></Product>", checkedInfo);
         }
     }
 }

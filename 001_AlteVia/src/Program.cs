@@ -33,7 +33,7 @@ namespace AlteVia
         private static void Main(string[] args)
         {
             // The log path is built by plain concatenation under the roaming application-data
-            // folder, so it depends on the account the console runs as.
+            // folder, so it depends on the account the program runs as, in either branch.
             Logger.InitLogger(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Jrsys" + @"\RalveTra FENROBEX Admin" + @"\" + "Log" + @"\" + "Service", "JalterioLog"
             );

@@ -266,7 +266,7 @@ namespace DorriTo
 		}
 
 		/// <summary>
-		/// Re-reads the DER bytes as an X509Certificate2 and attaches the subject's private key, so
+		/// The certificate with the subject's private key, read back from a Bouncy Castle PKCS#12, so
 		/// the result can be used for TLS or for issuing.
 		/// </summary>
 		private static X509Certificate2 ConvertCertificate(Org.BouncyCastle.X509.X509Certificate certificate, AsymmetricCipherKeyPair subjectKeyPair, SecureRandom random)

@@ -9,7 +9,6 @@ namespace Infralution.Localization
     {
         public static CultureInfo ApplicationUICulture
         {
-            get => CultureInfo.DefaultThreadCurrentUICulture ?? Thread.CurrentThread.CurrentUICulture;
             set
             {
                 CultureInfo.DefaultThreadCurrentUICulture = value;

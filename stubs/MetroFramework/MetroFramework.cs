@@ -6,16 +6,16 @@ using System.Windows.Forms;
 
 namespace MetroFramework
 {
-    public enum MetroColorStyle { Default, Black, White, Silver, Blue, Green, Lime, Teal, Orange, Brown, Pink, Magenta, Purple, Red, Yellow }
+    public enum MetroColorStyle { Blue, Orange }
 
-    public enum MetroThemeStyle { Default, Light, Dark }
+    public enum MetroThemeStyle { Light }
 
-    public enum MetroLabelSize { Small, Medium, Tall }
+    public enum MetroLabelSize { Medium, Tall }
 }
 
 namespace MetroFramework.Forms
 {
-    public enum MetroFormShadowType { None, Flat, DropShadow, SystemShadow, AeroShadow }
+    public enum MetroFormShadowType { SystemShadow }
 
     public class MetroForm : Form
     {
@@ -98,7 +98,7 @@ namespace MetroFramework.Controls
             set
             {
                 _fontSize = value;
-                Font = new Font(Font.FontFamily, value == MetroLabelSize.Small ? 9f : value == MetroLabelSize.Medium ? 11f : 14f);
+                Font = new Font(Font.FontFamily, value == MetroLabelSize.Medium ? 11f : 14f);
             }
         }
     }
@@ -106,7 +106,7 @@ namespace MetroFramework.Controls
 
 namespace MetroFramework.Animation
 {
-    public enum TransitionType { Linear, EaseInQuad, EaseOutQuad }
+    public enum TransitionType { Linear }
 
     public class MoveAnimation
     {

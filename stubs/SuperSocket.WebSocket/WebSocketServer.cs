@@ -24,8 +24,6 @@ namespace SuperSocket.WebSocket
         /// </summary>
         public string Origin => _behavior.Origin ?? string.Empty;
 
-        public IPEndPoint RemoteEndPoint => _behavior.RemoteEndPoint;
-
         public void Send(string message) => _behavior.SendText(message);
     }
 
@@ -36,8 +34,6 @@ namespace SuperSocket.WebSocket
         public SessionBehavior(WebSocketServer server) { _server = server; }
 
         public string Origin => Context.Origin;
-
-        public IPEndPoint RemoteEndPoint => Context.UserEndPoint;
 
         public void SendText(string message) => Send(message);
 
@@ -51,7 +47,7 @@ namespace SuperSocket.WebSocket
     /// <summary>
     /// A server on the loopback address, at path "/".
     /// </summary>
-    public class WebSocketServer : IDisposable
+    public class WebSocketServer
     {
         private WebSocketSharp.Server.WebSocketServer _server;
 
@@ -101,7 +97,5 @@ namespace SuperSocket.WebSocket
             if (_server != null && _server.IsListening)
                 _server.Stop();
         }
-
-        public void Dispose() => Stop();
     }
 }

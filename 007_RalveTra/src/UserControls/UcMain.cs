@@ -32,8 +32,7 @@ namespace RalveTra.UserControls
 
             _viewEventBus = ViewEventBusFactory.Create();
 
-            // All three events share one handler. MainFormLoaded currently matches no branch
-            // there.
+            // All three events share one handler.
             _viewEventBus.Subscribe<MainFormLoaded>(ViewEventHandler);
             _viewEventBus.Subscribe<LunchStripMenuClicked>(ViewEventHandler);
             _viewEventBus.Subscribe<StopStripMenuClicked>(ViewEventHandler);
@@ -88,7 +87,7 @@ namespace RalveTra.UserControls
                 if (serverStatus == ServerStatus.Online)
                 {
                     var desc = string.Empty;
-                    // BridgeSlave takes precedence over ConnectionMode. Any mode other than HTTP
+                    // BridgeSlave takes precedence over ConnectionMode. Any mode other than WS
                     // or WSS is reported as both protocols.
                     if(_viewModel.ServerMode == ServerModeType.BridgeSlave)
                     {
