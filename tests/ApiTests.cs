@@ -123,6 +123,12 @@ namespace Tests
             value.ComMSCapiPara.ValueType = "1";
             Ok(ApiMS.FindCertValue(value));
             Assert.Contains(_token.Certificate.SerialNumber.TrimStart('0'), value.Message);
+            // No filter at all finds every certificate.
+            var any = Para();
+            any.ComMSCapiPara.KeyUsage = "";
+            any.ComMSCapiPara.ValueType = "1";
+            Ok(ApiMS.FindCertValue(any));
+            Assert.Contains(_token.Certificate.SerialNumber.TrimStart('0'), any.Message);
 
             Ok(ApiMS.DeleteKeyAndCertCAPI(Delete(_token.Certificate)));
             Assert.Equal("False", ApiMS.FindCtxByCertDERHex(find).Message);
@@ -239,9 +245,9 @@ namespace Tests
             para.BouncyCastlePara.PfxFilePath = path;
             para.BouncyCastlePara.PfxPassword = "pfx pw";
             para.BouncyCastlePara.DigestAlgId = 7;
-            para.BouncyCastlePara.Data2BSigned = "pfx data";
+            para.BouncyCastlePara.Data2BSigned = "pfx data, Grüße, 你好";
             Ok(ApiBouncyCastle.RsaSignedDataFromPFX(para));
-            Assert.Equal("pfx data", Encoding.ASCII.GetString((byte[])Verified(para.Message).SignedContent.GetContent()));
+            Assert.Equal("pfx data, Grüße, 你好", Encoding.UTF8.GetString((byte[])Verified(para.Message).SignedContent.GetContent()));
 
             var digest = Para();
             digest.BouncyCastlePara.PfxFilePath = path;
@@ -260,6 +266,16 @@ namespace Tests
             Assert.Equal(1223, ApiBouncyCastle.RsaSignedDataFromPFX(wrong).RV);
             answer.Wait();
             Assert.True(hinted);
+
+            // A file another program has open for reading signs all the same, with no password prompt.
+            var open = Para();
+            open.BouncyCastlePara.PfxFilePath = path;
+            open.BouncyCastlePara.PfxPassword = "pfx pw";
+            open.BouncyCastlePara.DigestAlgId = 7;
+            open.BouncyCastlePara.Data2BSigned = "pfx data";
+            Dialogs.Answer<FormPassword>(form => form.DialogResult = DialogResult.Cancel);
+            using (File.OpenRead(path))
+                Ok(ApiBouncyCastle.RsaSignedDataFromPFX(open));
         }
 
         private ApiPara P11Para(string pin = TokenFixture.Pin)

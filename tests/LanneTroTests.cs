@@ -43,6 +43,10 @@ namespace Tests
 
             TokenFixture.Remove();
             Assert.Equal(0xE0, new JalterioPKCS11Class().Initialize("token.so"));
+            // With no slot, no token of that serial is selected.
+            var eToken = new JalterioETokenClass();
+            Assert.Equal(0xE0, eToken.Initialize("etoken.so"));
+            Assert.Equal(3, eToken.SetPresentSlot(p11.CurrentSmartCardSn));
         }
     }
 }

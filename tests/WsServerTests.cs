@@ -177,5 +177,27 @@ namespace Tests
             Assert.Equal("AQL/", Call(url, HexToBase64()).Message);
             Assert.Equal(new[] { "HexToBase64" }, slaveMethods);
         }
+
+        [Fact]
+        public void TheRelayClientSendsAgainAndRecoversFromAFailedOpen()
+        {
+            var port = FreePort();
+            var answers = new System.Collections.Concurrent.BlockingCollection<string>();
+            using (var client = new AlteVia.Client.WsClient($"ws://127.0.0.1:{port}"))
+            {
+                client.MessageReceived += (sender, message, session) => answers.Add(message);
+                var request = JsonConvert.SerializeObject(HexToBase64());
+                Assert.ThrowsAny<Exception>(() => client.Send(request));
+
+                Server(port, StartInfo("HexToBase64"));
+                client.Send(request);
+                client.Send(request);
+                for (var i = 0; i < 2; i++)
+                {
+                    Assert.True(answers.TryTake(out var answer, 10000), "no answer");
+                    Assert.Contains("\"Message\":\"AQL/\"", answer);
+                }
+            }
+        }
     }
 }

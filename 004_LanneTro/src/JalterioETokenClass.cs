@@ -194,7 +194,8 @@ namespace LanneTro
             {
                 return 224;
             }
-            int rv = 0;
+            // With no slot at all nothing matches, which is 3 as below.
+            int rv = 3;
             int m = GetPresentSlotCount();
             for (int i = 0; i < m; i++)
             {

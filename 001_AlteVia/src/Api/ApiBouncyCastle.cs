@@ -225,7 +225,7 @@ namespace AlteVia.Api
 				{
 					try
 					{
-						using (Stream sw = File.Open(PfxFilePath, FileMode.Open))
+						using (Stream sw = File.Open(PfxFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 						{
 							Pkcs12Store = new Pkcs12Store(sw, PfxPassword.ToCharArray());
 							isPwdError = false;
@@ -300,7 +300,7 @@ namespace AlteVia.Api
 			byte[] sData = null;
 			if(string.IsNullOrEmpty(Digest2BSignHex))
 			{
-				sData = Encoding.ASCII.GetBytes(Data2BSigned);
+				sData = Encoding.UTF8.GetBytes(Data2BSigned);
 				byte[] hash = DigestUtilities.CalculateDigest(digestOID.Id, sData);
 				DigestInfo di = new DigestInfo(algId, hash);
 				input = di.GetDerEncoded();

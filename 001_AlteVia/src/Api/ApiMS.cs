@@ -868,12 +868,10 @@ namespace AlteVia.Api
 
             foreach (X509Certificate2 cert in store.Certificates)
             {
-                // isSelected starts at 1 and means "no filter applied yet". Each filter sets it to
-                // 0 (match) or 2 (rejected), and later filters are skipped once it is 2. Only 0 is
-                // collected, so a certificate that no filter touched (1) is never returned. For
-                // example, with every filter empty and keyusage "", no certificate matches and RV
-                // 1168 is returned.
-                int isSelected = 1;
+                // isSelected starts at 0, a match, so a search with every filter empty and keyusage
+                // "" returns every certificate. Each filter sets it to 0 (match) or 2 (rejected),
+                // and later filters are skipped once it is 2. Only 0 is collected.
+                int isSelected = 0;
                 #region SubjectName & IssuerName條件
 
                 if (!string.IsNullOrEmpty(subjectname))

@@ -36,9 +36,7 @@ namespace AlteVia.Api
             {
                 clientPara.IsError = true;
                 clientPara.RV = rv;
-                // This Init failure text comes from the Windows error lookup. The other methods
-                // use the P11 lookup for the same step.
-                clientPara.Message = string.Format("{0} {1}", Helper.GetLocalMsg("ERROR_MicroSD_Init"), ApiCommon.GetWinErrorMsg(rv));
+                clientPara.Message = string.Format("{0} {1}", Helper.GetLocalMsg("ERROR_MicroSD_Init"), ApiCommon.GetP11ErrorMsg(rv));
 
                 // FinalizeSmartCard runs on every early return, even when Init itself failed, so
                 // each exit leaves the object finalized.

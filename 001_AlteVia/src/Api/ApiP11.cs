@@ -389,6 +389,7 @@ namespace AlteVia.Api
                         }
                         rv = 0x07;
                     }
+                    if (rv == 0) break;
                 }
 
                 if (rv != 0)
@@ -399,6 +400,7 @@ namespace AlteVia.Api
                         Common.Helper.GetLocalMsg("ERROR_PKCS11_RsaSignedDataWithContentDigestP11NetForm"),
                         ApiCommon.GetP11ErrorMsg(rv)
                         );
+                    _jalterioP11Obj.CloseSession();
                     return clientPara;
                 }
             }
@@ -660,6 +662,8 @@ namespace AlteVia.Api
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_RsaDecryptP11"),
                     ApiCommon.GetP11ErrorMsg(rv)
                     );
+                _jalterioP11Obj.Logout();
+                _jalterioP11Obj.CloseSession();
                 return clientPara;
             }
             clientPara.Message = _jalterioUtilObj.HexStringToUnicode( data2BDecrypted);
@@ -1498,6 +1502,7 @@ namespace AlteVia.Api
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_GetTokenPublicKeyByIndexP11"),
                     ApiCommon.GetP11ErrorMsg(0x00000021)
                     );
+                _jalterioP11Obj.CloseSession();
                 return clientData;
             }
             string kpHex = _jalterioP11Obj.GetRSAPublicKeyHexByIndex(clientData.ComPKCS11Para.Index);
@@ -1510,6 +1515,7 @@ namespace AlteVia.Api
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_GetTokenPublicKeyByIndexP11"),
                     ApiCommon.GetP11ErrorMsg(rv)
                     );
+                _jalterioP11Obj.CloseSession();
                 return clientData;
             }
 
@@ -1539,6 +1545,7 @@ namespace AlteVia.Api
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_GetTokenPublicKeyByLabelP11"),
                     ApiCommon.GetP11ErrorMsg(rv)
                     );
+                _jalterioP11Obj.CloseSession();
                 return clientData;
             }
 

@@ -85,20 +85,24 @@ namespace AlteVia.Client
             }
         }
         /// <summary>
-        /// Opens the connection on every call and waits up to 5000 ms for Opened or Error before
-        /// sending; a connection that never answers raises TimeoutException.
+        /// Opens the connection when it is not open and waits up to 5000 ms for Opened or Error
+        /// before sending; a connection that never answers raises TimeoutException.
         /// </summary>
         public void Send(string message)
         {
-            this._wsClient.Open();
-            if (!_openedEvent.WaitOne(5000))
+            if (this._wsClient.State != WebSocketState.Open)
             {
-                throw new TimeoutException("Failed to open.");
-            }
-            if (_wsClientErrorException != null)
-            {
-                // Rethrowing the stored exception replaces its original stack trace.
-                throw _wsClientErrorException;
+                _wsClientErrorException = null;
+                this._wsClient.Open();
+                if (!_openedEvent.WaitOne(5000))
+                {
+                    throw new TimeoutException("Failed to open.");
+                }
+                if (_wsClientErrorException != null)
+                {
+                    // Rethrowing the stored exception replaces its original stack trace.
+                    throw _wsClientErrorException;
+                }
             }
             this._wsClient.Send(message);
         }
