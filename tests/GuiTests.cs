@@ -166,6 +166,61 @@ namespace Tests
         }
 
         [Fact]
+        public void TheBridgeMasterStartsFromTheSettingsAndHandsOutPorts()
+        {
+            var config = _repository.get();
+            config.ChangeServerMode(ServerModeType.BridgeMaster);
+            _repository.Save(config);
+            var manager = new ServerManagerImpl();
+            var home = new UcMainViewModel(_product, new ServerUseCaseImpl(_product, _repository, manager, _bus), _repository, _bus);
+            try
+            {
+                home.StartServer();
+                Assert.Equal(ServerStatus.Online, home.ServerStatusChanged);
+                Assert.True(manager.IsRunning());
+                Assert.Contains("\"Message\":\"17223,17224\"", Request("{\"MethodSelect\":\"RegisterOwner\",\"WsSessionPara\":{\"UserKey\":\"domain/user#1\"}}"));
+            }
+            finally
+            {
+                home.StopServer();
+                config.ChangeServerMode(ServerModeType.Normal);
+                _repository.Save(config);
+            }
+            Assert.False(manager.IsRunning());
+        }
+
+        [Fact]
+        public void TheHomePageShowsAStatusRaisedOffItsThread()
+        {
+            RegisterDebugSettings();
+            var config = _repository.get();
+            config.ChangeAutoStartService(false);
+            _repository.Save(config);
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                using (var form = new Form())
+                {
+                    var page = new UcMain((control, text) => { });
+                    form.Controls.Add(page);
+                    form.Show();
+                    Application.DoEvents();
+                    var posted = System.Threading.Tasks.Task.Run(() => DomainEventBusFactory.Create().Post(new RalveTra.Entity.Event.LimitDateExpired()));
+                    while (!posted.IsCompleted)
+                        Application.DoEvents();
+                    posted.Wait();
+                    Assert.True(page.Controls.Find("lbl_Expiration", true).Single().Visible);
+                }
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+                config.ChangeAutoStartService(true);
+                _repository.Save(config);
+            }
+        }
+
+        [Fact]
         public void DebugModeShowsEveryMenuEntry()
         {
             RegisterDebugSettings();

@@ -96,6 +96,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ResettingTheStoredSettingsBringsBackTheirDefaults()
+        {
+            var stored = _repository.get();
+            var tool = RalveTra.Config.ToolSettings.Default;
+            tool.Setting_ToolXmlUrl = "http://changed.example/tool.xml";
+            tool.Save();
+            var property = tool.Properties[nameof(tool.Setting_ToolXmlUrl)];
+            try
+            {
+                ((System.Configuration.IApplicationSettingsProvider)property.Provider).Reset(tool.Context);
+                // The provider in use, and one that reads the file anew.
+                foreach (var provider in new[] { property.Provider, new RalveTra.Config.JalterioSettingsProvider() })
+                    Assert.Equal("", provider.GetPropertyValues(tool.Context, new System.Configuration.SettingsPropertyCollection { property })[property.Name].SerializedValue);
+            }
+            finally
+            {
+                _repository.Save(stored);
+            }
+        }
+
+        [Fact]
         public void StartWithTheSystemRunsCyviTro()
         {
             var run = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".mono", "registry", "CurrentUser", "software", "microsoft", "windows", "currentversion", "run");

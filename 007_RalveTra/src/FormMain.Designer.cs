@@ -114,7 +114,7 @@ namespace RalveTra
             this.dbpanel_Container.Controls.Add(this.dbpanel_Main);
             resources.ApplyResources(this.dbpanel_Container, "dbpanel_Container");
             this.dbpanel_Container.Name = "dbpanel_Container";
-            this.dbpanel_Container.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.FormSecurityTool_MouseDown);
+            this.dbpanel_Container.MouseDown += new System.Windows.Forms.MouseEventHandler(this.FormSecurityTool_MouseDown);
             // 
             // ucMenu
             // 

@@ -9,8 +9,7 @@ namespace RalveTra
     public enum ServerModeType
     {
         /// <summary>
-        /// Numeric values are persisted; only Normal and BridgeSlave create servers in
-        /// ServerManagerImpl.
+        /// Numeric values are persisted.
         /// </summary>
         Normal = 0,
         BridgeMaster = 1,

@@ -65,12 +65,12 @@ namespace DorriTo.Firefox
             // Returns 0 both when the nickname is unknown and when certutil prints nothing.
             if (string.IsNullOrEmpty(result)) return 0;
 
-            // Line breaks are removed first, so a serial that wraps across lines still matches as
-            // one run.
+            // Line breaks are removed first; a serial that wraps across lines goes on after its
+            // colon on an indented line, so white space may follow each colon.
             var sn = result.Replace("\r\n", "");
             // Counts serials of at least three hex pairs. A nickname shared by several
             // certificates gives a count above 1.
-            var match = Regex.Matches(sn, @"Serial Number:(\s)*(\w\w:){2,}(\w\w)(\s)*Signature");
+            var match = Regex.Matches(sn, @"Serial Number:(\s)*(\w\w:\s*){2,}(\w\w)(\s)*Signature");
             return match.Count;
         }
 
@@ -79,9 +79,9 @@ namespace DorriTo.Firefox
             var result = GetCertDetail(nickName);
             if (string.IsNullOrEmpty(result)) return 0;
 
-            // Compares serials with the colons removed and without regard to case, so "0A:1B:2C"
-            // matches "0a1b2c".
-            return Regex.Matches(result, @"Serial Number:\s*((\w\w:)+\w\w)\s*Signature").Cast<Match>().Count(m => m.Groups[1].Value.Replace(":", "").Equals(serial, StringComparison.OrdinalIgnoreCase));
+            // Compares serials with the colons and the line breaks of a long serial removed and
+            // without regard to case, so "0A:1B:2C" matches "0a1b2c".
+            return Regex.Matches(result, @"Serial Number:\s*((\w\w:\s*)+\w\w)\s*Signature").Cast<Match>().Count(m => Regex.Replace(m.Groups[1].Value, @"[:\s]", "").Equals(serial, StringComparison.OrdinalIgnoreCase));
         }
 
         public bool Remove(string nickName)

@@ -179,7 +179,7 @@ namespace RalveTra.Config
                 {
                     name = value.Name,
                     serializeAs = value.Property.SerializeAs.ToString(),
-                    value = value.SerializedValue.ToString()
+                    value = value.SerializedValue?.ToString()
                 };
 
                 string key = _sectionName + "." + entry.name;
@@ -221,7 +221,8 @@ namespace RalveTra.Config
         {
             // Reads the standard per-user .NET configuration, not this provider's XML file, and
             // copies every setting in that section into the dictionary before saving. When the
-            // section does not exist, only the current dictionary is saved again.
+            // section does not exist, this section's stored values are dropped, so every setting
+            // reads its default.
             Configuration config = GetUserConfig(false);
             ClientSettingsSection section = GetConfigSection(config, false);
             if (section != null)
@@ -245,6 +246,13 @@ namespace RalveTra.Config
                         SettingsDictionary.Add(key, entry);
                     }
                 }
+            }
+            else
+            {
+                SettingsDictionary.Clear();
+                XDocument doc = XDocument.Load(UserConfigPath);
+                doc.Element(CONFIG).Element(USER_SETTINGS).Element(_sectionName)?.RemoveNodes();
+                doc.Save(UserConfigPath);
             }
             SaveValueToFile();
         }
@@ -375,7 +383,7 @@ namespace RalveTra.Config
                 {
                     name = element.Attribute(NAME) == null ?
                             String.Empty :
-                            _sectionName + "." + element.Attribute(NAME).Value, // To avoid naming conflicts with IDEs config tags
+                            element.Attribute(NAME).Value,
                     serializeAs = element.Attribute(SERIALIZE_AS) == null ?
                                    "String" :
                                    element.Attribute(SERIALIZE_AS).Value,
@@ -387,7 +395,7 @@ namespace RalveTra.Config
                     // Dictionary.Add throws on a second setting with the same name, as does a
                     // setting with no value element. GetPropertyValues then deletes and rebuilds
                     // the file.
-                    settingsDictionary.Add(entry.name, entry);
+                    settingsDictionary.Add(_sectionName + "." + entry.name, entry); // To avoid naming conflicts with IDEs config tags
                 }
             }
 

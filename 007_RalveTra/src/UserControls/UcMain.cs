@@ -61,6 +61,13 @@ namespace RalveTra.UserControls
 
         private void _viewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
+            // Status changes may be raised off the UI thread; the controls are changed on theirs.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new MethodInvoker(() => { _viewModel_PropertyChanged(sender, e); }));
+                return;
+            }
+
             if (e.PropertyName == "ServerStatusChanged")
             {
                 var serverStatus = _viewModel.ServerStatusChanged.Value;
@@ -248,7 +255,7 @@ namespace RalveTra.UserControls
         private void btn_ServerSwitch_MouseEnter(object sender, EventArgs e)
         {
             // Hover swaps the image only while the server is not Online, so the on image set by a
-            // status change is not overwritten on mouse leave.
+            // status change is not overwritten on mouse leave; CertError shows the on image too.
             if(_viewModel.ServerStatus != ServerStatus.Online)
             {
                 btn_ServerSwitch.BackgroundImage = Resources.pic_serverSwitch2;
@@ -257,7 +264,7 @@ namespace RalveTra.UserControls
 
         private void btn_ServerSwitch_MouseLeave(object sender, EventArgs e)
         {
-            if (_viewModel.ServerStatus != ServerStatus.Online)
+            if (_viewModel.ServerStatus != ServerStatus.Online && _viewModel.ServerStatus != ServerStatus.CertError)
             {
                 btn_ServerSwitch.BackgroundImage = Resources.pic_serverSwitch;
             }

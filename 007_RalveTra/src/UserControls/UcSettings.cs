@@ -34,8 +34,7 @@ namespace RalveTra.UserControls
 
             var service = Tab(tabs, "Service", _viewModel.ShowSetting2TabInSettingPage);
             var connectionMode = Choice(Enum.GetValues(typeof(ConnectionModeType)).Cast<object>().ToArray(), _viewModel.ConnectionMode);
-            // The GUI starts a normal server or a bridge slave; the bridge master is AlteVia's service.
-            var serverMode = Choice(new object[] { ServerModeType.Normal, ServerModeType.BridgeSlave }, _viewModel.ServerMode);
+            var serverMode = Choice(Enum.GetValues(typeof(ServerModeType)).Cast<object>().ToArray(), _viewModel.ServerMode);
             PageLayout.Row(service, PageLayout.Text("Connection"), connectionMode, PageLayout.Text("Server"), serverMode);
             var autoUpdate = Choice(Enum.GetValues(typeof(AutoUpdateState)).Cast<object>().ToArray(), _viewModel.AutoUpdate);
             var hour = Number(23, _viewModel.AutoUpdateDailyHour);

@@ -33,14 +33,13 @@ namespace RalveTra.Adapter.Server
             try
             {
                 var mode = startContext.Network.ServerMode;
-                // Only BridgeSlave and Normal are handled; for BridgeMaster no new context is
-                // created and _serverContext stays null after Stop, so the start step below fails.
+                // A bridge master is a normal server whose start info carries the master mode.
                 if (mode == ServerModeType.BridgeSlave)
                 {
                     var strategy = new BridgeSlaveServerCreateStrategy();
                     _serverContext = strategy.Create(startContext);
                 }
-                if (mode == ServerModeType.Normal)
+                if (mode == ServerModeType.Normal || mode == ServerModeType.BridgeMaster)
                 {
                     var strategy = new NormalServerCreateStrategy();
                     _serverContext = strategy.Create(startContext);
@@ -76,7 +75,7 @@ namespace RalveTra.Adapter.Server
                     wssServer.Start();
                 }
 
-                // Set only after both servers start; _isRunning is never reset, including by Stop.
+                // Set only after both servers start; Stop clears it.
                 _isRunning = true;
             }
             catch (Exception e)
@@ -108,6 +107,7 @@ namespace RalveTra.Adapter.Server
                 _serverContext.Dispose();
                 _serverContext = null;
             }
+            _isRunning = false;
         }
     }
 
