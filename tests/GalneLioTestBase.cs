@@ -26,8 +26,8 @@ namespace Tests
             new LoggerConfigurationImpl(_product);
         }
 
-        internal UcMainViewModel HomePage(Settings settings) =>
-            new UcMainViewModel(settings, new ServerUseCaseImpl(settings, _repository, new ServerManagerImpl(), _bus), _repository, _bus);
+        internal UcMainViewModel HomePage(Settings settings, ServerManagerImpl manager = null) =>
+            new UcMainViewModel(settings, new ServerUseCaseImpl(settings, _repository, manager ?? new ServerManagerImpl(), _bus), _repository, _bus);
 
         /// <summary>
         /// One request to GalneLio's ws port through 001's WsClient; the answer's JSON.

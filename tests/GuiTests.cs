@@ -172,7 +172,7 @@ namespace Tests
             config.ChangeServerMode(ServerModeType.BridgeMaster);
             _repository.Save(config);
             var manager = new ServerManagerImpl();
-            var home = new UcMainViewModel(_product, new ServerUseCaseImpl(_product, _repository, manager, _bus), _repository, _bus);
+            var home = HomePage(_product, manager);
             try
             {
                 home.StartServer();
