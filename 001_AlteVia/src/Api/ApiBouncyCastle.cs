@@ -225,9 +225,9 @@ namespace AlteVia.Api
 				{
 					try
 					{
-						using (Stream sw = File.Open(PfxFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+						using (Stream stream = File.Open(PfxFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 						{
-							Pkcs12Store = new Pkcs12Store(sw, PfxPassword.ToCharArray());
+							Pkcs12Store = new Pkcs12Store(stream, PfxPassword.ToCharArray());
 							isPwdError = false;
 							RV = ERROR_SUCCESS;
 						}
@@ -259,9 +259,9 @@ namespace AlteVia.Api
 			AsymmetricKeyParameter privateKey = null;
 			X509Certificate certificate = null;
 
-			foreach(var aliase in pkcs12Store.Aliases)
+			foreach(var alias in pkcs12Store.Aliases)
 			{
-				keyAlias = aliase.ToString();
+				keyAlias = alias.ToString();
 
 				if (pkcs12Store.IsKeyEntry(keyAlias))
 				{
@@ -295,7 +295,6 @@ namespace AlteVia.Api
 
 			DerObjectIdentifier digestOID = DigestUtilities.GetObjectIdentifier(digest.AlgorithmName);
 			AlgorithmIdentifier algId = new AlgorithmIdentifier(digestOID, DerNull.Instance);
-			string hashOid = DigestUtilities.GetObjectIdentifier(digest.AlgorithmName).Id;
 			byte[] input = null;
 			byte[] sData = null;
 			if(string.IsNullOrEmpty(Digest2BSignHex))
@@ -328,8 +327,8 @@ namespace AlteVia.Api
 
 			byte[] certList = certificate.GetEncoded();
 
-			DerObjectIdentifier pkcs7 = PkcsObjectIdentifiers.Data;
-			DerObjectIdentifier digestAlgorithm = PkcsObjectIdentifiers.SignedData;
+			DerObjectIdentifier dataType = PkcsObjectIdentifiers.Data;
+			DerObjectIdentifier signedDataType = PkcsObjectIdentifiers.SignedData;
 			DerObjectIdentifier sigAlgorithm = PkcsObjectIdentifiers.RsaEncryption;
 
 			// Create the SignerInfo
@@ -339,17 +338,17 @@ namespace AlteVia.Api
 
 			// Create the set of Hash algorithms
 
-			Asn1EncodableVector v = new Asn1EncodableVector();
-			v.Add(algId);
+			Asn1EncodableVector vDigest = new Asn1EncodableVector();
+			vDigest.Add(algId);
 
 			ContentInfo contentInfo = null;
 			if (IsContentDetached)
 			{
-				contentInfo = ContentInfo.GetInstance(new DerSequence(pkcs7));
+				contentInfo = ContentInfo.GetInstance(new DerSequence(dataType));
 			}
 			else
 			{
-				contentInfo = new ContentInfo(pkcs7, new DerOctetString(sData));
+				contentInfo = new ContentInfo(dataType, new DerOctetString(sData));
 			}
 
 			Asn1EncodableVector vCert = new Asn1EncodableVector();
@@ -360,12 +359,12 @@ namespace AlteVia.Api
 			vInfo.Add(signerInfo.ToAsn1Object());
 
 			// Finally, create the SignedData object
-			SignedData sd = new SignedData(new DerSet(v), contentInfo, new DerSet(vCert), null, new DerSet(vInfo));
+			SignedData sd = new SignedData(new DerSet(vDigest), contentInfo, new DerSet(vCert), null, new DerSet(vInfo));
 
 			// Create the contentInfo.
-			var contentInfo2 = new ContentInfo(digestAlgorithm, sd);
+			var signedDataContentInfo = new ContentInfo(signedDataType, sd);
 
-			return new CMSStruct() { cms = Hex.ToHexString(contentInfo2.GetDerEncoded()), signature = Hex.ToHexString(sigBytes), certificate = Hex.ToHexString(certList) };
+			return new CMSStruct() { cms = Hex.ToHexString(signedDataContentInfo.GetDerEncoded()), signature = Hex.ToHexString(sigBytes), certificate = Hex.ToHexString(certList) };
 		}
 
 		struct CMSStruct

@@ -141,10 +141,10 @@ namespace AlteVia.Api
         internal static JsonPara.ApiPara RsaSignedData(JsonPara.ApiPara clientPara)
         {
             JsonPara.ComMSCapiPara para = clientPara.ComMSCapiPara;
-            string v = _jalterioMSCapiObj.RSAP7SignExByCN2Hex(para.CN, para.OU, para.HexSerialNum, para.IssuerName, para.DigestAlgId, para.Data2BSignHex, para.IsContentDetached, para.CertChosenPriorityCriteria);
+            string p7SignedData = _jalterioMSCapiObj.RSAP7SignExByCN2Hex(para.CN, para.OU, para.HexSerialNum, para.IssuerName, para.DigestAlgId, para.Data2BSignHex, para.IsContentDetached, para.CertChosenPriorityCriteria);
 
             // The COM signing call reports failure through GetLastRV, not through its return
-            // value. That is why the result string v is used only after rv has been checked.
+            // value. That is why the result string p7SignedData is used only after rv has been checked.
             int rv = _jalterioMSCapiObj.GetLastRV();
             if (rv != 0)
             {
@@ -154,11 +154,11 @@ namespace AlteVia.Api
             }
             else
             {
-                clientPara.Message = v;
+                clientPara.Message = p7SignedData;
                 // Signature and signer certificate are both taken from the returned CMS blob, so
                 // they always come from the same signed data as Message.
-                clientPara.Signature = _jalterioUtilObj.DecodeCMSSignedDataGetSignature(v);
-                clientPara.SignerCert = _jalterioUtilObj.DecodeCMSSignedDataGetCert(v);
+                clientPara.Signature = _jalterioUtilObj.DecodeCMSSignedDataGetSignature(p7SignedData);
+                clientPara.SignerCert = _jalterioUtilObj.DecodeCMSSignedDataGetCert(p7SignedData);
             }
 
             return clientPara;
@@ -206,7 +206,7 @@ namespace AlteVia.Api
             // The text to sign is first turned into a hex string by UnicodeToHexString, so the
             // caller passes plain text in Data2BSignHex, not hex. The COM call takes the chain
             // flag as an int: 1 when IsCertChainNeeded is true, otherwise 0.
-            string v = _jalterioMSCapiObj.RSAP7SignChooseKeyHexWithCertChain(_jalterioUtilObj.UnicodeToHexString(para.Data2BSignHex), para.IsCertChainNeeded ? 1 : 0);
+            string p7SignedData = _jalterioMSCapiObj.RSAP7SignChooseKeyHexWithCertChain(_jalterioUtilObj.UnicodeToHexString(para.Data2BSignHex), para.IsCertChainNeeded ? 1 : 0);
 
             int rv = _jalterioMSCapiObj.GetLastRV();
             if (rv != 0)
@@ -217,9 +217,9 @@ namespace AlteVia.Api
             }
             else
             {
-                clientPara.Message = v;
-                clientPara.Signature = _jalterioUtilObj.DecodeCMSSignedDataGetSignature(v);
-                clientPara.SignerCert = _jalterioUtilObj.DecodeCMSSignedDataGetCert(v);
+                clientPara.Message = p7SignedData;
+                clientPara.Signature = _jalterioUtilObj.DecodeCMSSignedDataGetSignature(p7SignedData);
+                clientPara.SignerCert = _jalterioUtilObj.DecodeCMSSignedDataGetCert(p7SignedData);
             }
 
             return clientPara;
@@ -232,17 +232,17 @@ namespace AlteVia.Api
         /// <returns></returns>
         internal static JsonPara.ApiPara RsaSignedDataWithContentDigest(JsonPara.ApiPara clientPara)
         {
-            string v = string.Empty;
+            string p7SignedData = string.Empty;
             JsonPara.ComMSCapiPara para = clientPara.ComMSCapiPara;
             // An empty or null HexCertSN lets the COM object choose the key. A non-empty value
             // selects the certificate by that serial through the "2" variant.
             if (string.IsNullOrEmpty(para.HexCertSN))
             {
-                v = _jalterioMSCapiObj.RSAP7SignDigestExChooseKeyHex(para.DigestAlgId, para.Digest2BSignHex);
+                p7SignedData = _jalterioMSCapiObj.RSAP7SignDigestExChooseKeyHex(para.DigestAlgId, para.Digest2BSignHex);
             }
             else
             {
-                v = _jalterioMSCapiObj.RSAP7SignDigestExChooseKeyHex2(para.HexCertSN, para.DigestAlgId, para.Digest2BSignHex);
+                p7SignedData = _jalterioMSCapiObj.RSAP7SignDigestExChooseKeyHex2(para.HexCertSN, para.DigestAlgId, para.Digest2BSignHex);
             }
 
             int rv = _jalterioMSCapiObj.GetLastRV();
@@ -254,8 +254,8 @@ namespace AlteVia.Api
             }
             else
             {
-                clientPara.Message = v;
-                clientPara.Signature = _jalterioUtilObj.DecodeCMSSignedDataGetSignature(v);
+                clientPara.Message = p7SignedData;
+                clientPara.Signature = _jalterioUtilObj.DecodeCMSSignedDataGetSignature(p7SignedData);
                 // Unlike the other signing methods, the signer certificate here comes from
                 // GetSigningCertHex on the CAPI object, not from decoding the CMS blob.
                 clientPara.SignerCert = _jalterioMSCapiObj.GetSigningCertHex();
@@ -275,7 +275,7 @@ namespace AlteVia.Api
             // As in RsaSignedDataUserSelect, Data2BEncHex is converted with UnicodeToHexString
             // before encryption, so plain text is expected here. RsaDecrypt turns the result back
             // with HexStringToUnicode.
-            string v = _jalterioMSCapiObj.RSAP7EncryptChooseKeyHex(_jalterioUtilObj.UnicodeToHexString(para.Data2BEncHex));
+            string p7EnvelopedData = _jalterioMSCapiObj.RSAP7EncryptChooseKeyHex(_jalterioUtilObj.UnicodeToHexString(para.Data2BEncHex));
 
             int rv = _jalterioMSCapiObj.GetLastRV();
             if (rv != 0)
@@ -286,7 +286,7 @@ namespace AlteVia.Api
             }
             else
             {
-                clientPara.Message = v;
+                clientPara.Message = p7EnvelopedData;
             }
 
             return clientPara;
@@ -300,7 +300,7 @@ namespace AlteVia.Api
         internal static JsonPara.ApiPara RsaDecrypt(JsonPara.ApiPara clientPara)
         {
             JsonPara.ComMSCapiPara para = clientPara.ComMSCapiPara;
-            string v = _jalterioMSCapiObj.RSAP7DecryptHex(para.P7EnvDataHex);
+            string decryptedHex = _jalterioMSCapiObj.RSAP7DecryptHex(para.P7EnvDataHex);
 
             int rv = _jalterioMSCapiObj.GetLastRV();
             if (rv != 0)
@@ -313,7 +313,7 @@ namespace AlteVia.Api
             {
                 // The decrypted hex is converted back to a string, which mirrors the
                 // UnicodeToHexString step in RsaEncrypt.
-                clientPara.Message = _jalterioUtilObj.HexStringToUnicode(v);
+                clientPara.Message = _jalterioUtilObj.HexStringToUnicode(decryptedHex);
             }
 
             return clientPara;
@@ -355,24 +355,24 @@ namespace AlteVia.Api
             {
                 // 419 is the default. An SKeyAlg outside 0 to 3 keeps it, and that value is the
                 // same one used for case 1.
-                int Alg = 419;
+                int encAlgId = 419;
                 switch (para.SKeyAlg)
                 {
                     case 0:
-                        Alg = 44;
+                        encAlgId = 44;
                         break;
                     case 1:
-                        Alg = 419;
+                        encAlgId = 419;
                         break;
                     case 2:
-                        Alg = 423;
+                        encAlgId = 423;
                         break;
                     case 3:
-                        Alg = 427;
+                        encAlgId = 427;
                         break;
                 }
 
-                rv = _jalterioUtilObj.EncodeCMSEnvelopedDataByCert_FileToFile(Alg, filename, filepath, para.HexCertValue);
+                rv = _jalterioUtilObj.EncodeCMSEnvelopedDataByCert_FileToFile(encAlgId, filename, filepath, para.HexCertValue);
             }
             catch
             {
@@ -864,7 +864,7 @@ namespace AlteVia.Api
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite | OpenFlags.IncludeArchived);
 
-            X509Certificate2Collection notAfterCertColl = new X509Certificate2Collection();
+            X509Certificate2Collection matchedCerts = new X509Certificate2Collection();
 
             foreach (X509Certificate2 cert in store.Certificates)
             {
@@ -921,7 +921,7 @@ namespace AlteVia.Api
                                 if (extension is X509KeyUsageExtension)
                                 {
                                     X509KeyUsageExtension kue = (X509KeyUsageExtension)extension;
-                                    isSelected = ((int)kue.KeyUsages & (int)X509KeyUsageFlags.DigitalSignature) > 0 ? 0 : 2;
+                                    isSelected = (kue.KeyUsages & X509KeyUsageFlags.DigitalSignature) != 0 ? 0 : 2;
                                 }
                             }
                             break;
@@ -933,7 +933,7 @@ namespace AlteVia.Api
                                     X509KeyUsageExtension kue = (X509KeyUsageExtension)extension;
                                     // Either KeyEncipherment or DataEncipherment is enough. Both
                                     // flags are not required.
-                                    isSelected = ((int)kue.KeyUsages & ((int)X509KeyUsageFlags.KeyEncipherment | (int)X509KeyUsageFlags.DataEncipherment)) > 0 ? 0 : 2;
+                                    isSelected = (kue.KeyUsages & (X509KeyUsageFlags.KeyEncipherment | X509KeyUsageFlags.DataEncipherment)) != 0 ? 0 : 2;
                                 }
                             }
                             break;
@@ -946,14 +946,14 @@ namespace AlteVia.Api
 
                 if (isSelected == 0)
                 {
-                    notAfterCertColl.Add(cert);
+                    matchedCerts.Add(cert);
                 }
             }
 
-            if (notAfterCertColl.Count > 0)
+            if (matchedCerts.Count > 0)
             {
                 string result = string.Empty;
-                foreach (X509Certificate2 cert in notAfterCertColl)
+                foreach (X509Certificate2 cert in matchedCerts)
                 {
                     if (valuetype == "0")
                     {

@@ -169,15 +169,15 @@ namespace AlteVia.Api
             ComMicroSDPara microSDPara = clientPara.ComMicroSDPara;
             // Any EncAlgId outside 0 to 3 keeps this default, which is the same value as case 1.
             // An out-of-range id therefore does not fail; it quietly uses that algorithm.
-            int hLcryptAlgId = 0x1a3; //419
+            int encAlgId = 0x1a3; //419
             switch (microSDPara.EncAlgId)
             {
-                case 0: hLcryptAlgId = 0x2c; break; //44
-                case 1: hLcryptAlgId = 0x1a3; break; //419
-                case 2: hLcryptAlgId = 0x1a7; break; //423
-                case 3: hLcryptAlgId = 0x1ab; break; //427
+                case 0: encAlgId = 0x2c; break; //44
+                case 1: encAlgId = 0x1a3; break; //419
+                case 2: encAlgId = 0x1a7; break; //423
+                case 3: encAlgId = 0x1ab; break; //427
             }
-            string cmsEnvelopedData = _jalterioSDObj.EncodeP7EnvelopedDataByTokenHex(_jalterioUtilObj.UnicodeToHexString(microSDPara.Data2BEncrypted), hLcryptAlgId);
+            string cmsEnvelopedData = _jalterioSDObj.EncodeP7EnvelopedDataByTokenHex(_jalterioUtilObj.UnicodeToHexString(microSDPara.Data2BEncrypted), encAlgId);
 
             // The status is read from GetLastRV for the same reason as in signing: the encode call
             // returns only the data string.

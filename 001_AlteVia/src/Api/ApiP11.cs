@@ -165,9 +165,9 @@ namespace AlteVia.Api
                 else
                 {
                     clientPara.IsError = true;
-                    clientPara.RV = 0x00000001;
+                    clientPara.RV = (int)P11.CK_RV.CKR_CANCEL;
                     clientPara.Message =
-                        string.Format("{0} {1}", Common.Helper.GetLocalMsg("ERROR_PKCS11_UserCancel"), ApiCommon.GetP11ErrorMsg(0x00000001));
+                        string.Format("{0} {1}", Common.Helper.GetLocalMsg("ERROR_PKCS11_UserCancel"), ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_CANCEL));
                     _jalterioP11Obj.CloseSession();
                 }
                 if (thd.IsAlive) thd.Abort();
@@ -194,9 +194,9 @@ namespace AlteVia.Api
             else
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x00000050;
+                clientPara.RV = (int)P11.CK_RV.CKR_FUNCTION_CANCELED;
                 clientPara.Message =
-                    string.Format("{0} {1}", Common.Helper.GetLocalMsg("ERROR_PKCS11_GetCerts"), ApiCommon.GetP11ErrorMsg(0x00000050));
+                    string.Format("{0} {1}", Common.Helper.GetLocalMsg("ERROR_PKCS11_GetCerts"), ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_FUNCTION_CANCELED));
 
                 _jalterioP11Obj.CloseSession();
                 return clientPara;
@@ -241,7 +241,7 @@ namespace AlteVia.Api
                 if (dlgRet == DialogResult.OK)
                 {
                     rv = _jalterioP11Obj.Login(frmPwd.Password);
-                    isPwdError = (rv == 0x000000A0);
+                    isPwdError = (rv == (int)P11.CK_RV.CKR_PIN_INCORRECT);
                 }
                 else
                 {
@@ -387,7 +387,7 @@ namespace AlteVia.Api
                             rv = 0;
                             break;
                         }
-                        rv = 0x07;
+                        rv = (int)P11.CK_RV.CKR_ARGUMENTS_BAD;
                     }
                     if (rv == 0) break;
                 }
@@ -452,9 +452,9 @@ namespace AlteVia.Api
                     else
                     {
                         clientPara.IsError = true;
-                        clientPara.RV = 0x00000001;
+                        clientPara.RV = (int)P11.CK_RV.CKR_CANCEL;
                         clientPara.Message =
-                            string.Format("{0} {1}", Common.Helper.GetLocalMsg("ERROR_PKCS11_UserCancel"), ApiCommon.GetP11ErrorMsg(0x00000001));
+                            string.Format("{0} {1}", Common.Helper.GetLocalMsg("ERROR_PKCS11_UserCancel"), ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_CANCEL));
                         _jalterioP11Obj.CloseSession();
                     }
                     if (thd.IsAlive) thd.Abort();
@@ -482,9 +482,9 @@ namespace AlteVia.Api
                 else
                 {
                     clientPara.IsError = true;
-                    clientPara.RV = 0x00000050;
+                    clientPara.RV = (int)P11.CK_RV.CKR_FUNCTION_CANCELED;
                     clientPara.Message =
-                        string.Format("{0} {1}", Common.Helper.GetLocalMsg("ERROR_PKCS11_GetCerts"), ApiCommon.GetP11ErrorMsg(0x00000050));
+                        string.Format("{0} {1}", Common.Helper.GetLocalMsg("ERROR_PKCS11_GetCerts"), ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_FUNCTION_CANCELED));
 
                     _jalterioP11Obj.CloseSession();
                     return clientPara;
@@ -535,7 +535,7 @@ namespace AlteVia.Api
                     if (dlgRet == DialogResult.OK)
                     {
                         rv = _jalterioP11Obj.Login(frmPwd.Password);
-                        isPwdError = (rv == 0x000000A0);
+                        isPwdError = (rv == (int)P11.CK_RV.CKR_PIN_INCORRECT);
                     }
                     else
                     {
@@ -864,8 +864,8 @@ namespace AlteVia.Api
             }
             if (clientPara.ComPKCS11Para.KeyUsage == 1)
             {
-                var AllSignCertDic = GetAllEncCertDic(_jalterioP11Obj.AllCertDic, out count);
-                foreach (var item in AllSignCertDic)
+                var AllEncCertDic = GetAllEncCertDic(_jalterioP11Obj.AllCertDic, out count);
+                foreach (var item in AllEncCertDic)
                 {
                     foreach (var cert in item.Value)
                     {
@@ -895,10 +895,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(userPin))
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x000000A1;
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
                 clientPara.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_InvalidPIN"),
-                    ApiCommon.GetP11ErrorMsg(0x000000A1)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientPara;
@@ -956,10 +956,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(userPin))
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x000000A1;
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
                 clientPara.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_InvalidPIN"),
-                    ApiCommon.GetP11ErrorMsg(0x000000A1)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientPara;
@@ -1011,10 +1011,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(userPin))
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x000000A1;
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
                 clientPara.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_InvalidPIN"),
-                    ApiCommon.GetP11ErrorMsg(0x000000A1)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientPara;
@@ -1077,10 +1077,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(userPin))
             {
                 clientData.IsError = true;
-                clientData.RV = 0x000000A1;
+                clientData.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
                 clientData.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_InvalidPIN"),
-                    ApiCommon.GetP11ErrorMsg(0x000000A1)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientData;
@@ -1140,10 +1140,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(userPin))
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x000000A1;
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
                 clientPara.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_InvalidPIN"),
-                    ApiCommon.GetP11ErrorMsg(0x000000A1)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientPara;
@@ -1197,10 +1197,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(userPin))
             {
                 clientData.IsError = true;
-                clientData.RV = 0x000000A1;
+                clientData.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
                 clientData.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_InvalidPIN"),
-                    ApiCommon.GetP11ErrorMsg(0x000000A1)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientData;
@@ -1254,10 +1254,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(userPin))
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x000000A1;
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
                 clientPara.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_InvalidPIN"),
-                    ApiCommon.GetP11ErrorMsg(0x000000A1)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientPara;
@@ -1312,10 +1312,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(userPin))
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x000000A1;
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
                 clientPara.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_InvalidPIN"),
-                    ApiCommon.GetP11ErrorMsg(0x000000A1)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientPara;
@@ -1418,22 +1418,22 @@ namespace AlteVia.Api
             clientPara = InitDriver(clientPara);
             if (clientPara.RV != 0)
                 return clientPara;
-            int iCount = 0;
+            int tokenCount = 0;
 
             var allTokenInfoList = GetAllTokenInfoList();
-            iCount = allTokenInfoList.Count;
-            if (iCount <= 0)
+            tokenCount = allTokenInfoList.Count;
+            if (tokenCount <= 0)
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x000000E0;
+                clientPara.RV = (int)P11.CK_RV.CKR_TOKEN_NOT_PRESENT;
                 clientPara.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_GetPresentSlotCount"),
-                    ApiCommon.GetP11ErrorMsg(0x000000E0)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_TOKEN_NOT_PRESENT)
                     );
                 return clientPara;
             }
 
-            if (iCount > 1)
+            if (tokenCount > 1)
             {
                 Forms.FormSmartCardSelect frmSelect = null;
                 var dlgRet = DialogResult.Cancel;
@@ -1466,10 +1466,10 @@ namespace AlteVia.Api
                 else
                 {
                     clientPara.IsError = true;
-                    clientPara.RV = 0x00000001;
+                    clientPara.RV = (int)P11.CK_RV.CKR_CANCEL;
                     clientPara.Message = string.Format("{0} {1}",
                         Common.Helper.GetLocalMsg("ERROR_PKCS11_UserCancel"),
-                        ApiCommon.GetP11ErrorMsg(0x00000001)
+                        ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_CANCEL)
                         );
                 }
 
@@ -1497,10 +1497,10 @@ namespace AlteVia.Api
             if (kpCount == 0 || clientData.ComPKCS11Para.Index > (kpCount - 1))
             {
                 clientData.IsError = true;
-                clientData.RV = 0x00000021;
+                clientData.RV = (int)P11.CK_RV.CKR_DATA_LEN_RANGE;
                 clientData.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_GetTokenPublicKeyByIndexP11"),
-                    ApiCommon.GetP11ErrorMsg(0x00000021)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_DATA_LEN_RANGE)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientData;
@@ -1590,7 +1590,7 @@ namespace AlteVia.Api
                 if (dlgRet == DialogResult.OK)
                 {
                     rv = _jalterioP11Obj.Login(frmPwd.Password);
-                    isPwdError = (rv == 0x000000A0);
+                    isPwdError = (rv == (int)P11.CK_RV.CKR_PIN_INCORRECT);
                 }
                 else
                 {
@@ -1732,10 +1732,10 @@ namespace AlteVia.Api
             if (certCount <= 0)
             {
                 clientPara.IsError = true;
-                clientPara.RV = 0x00000050;
+                clientPara.RV = (int)P11.CK_RV.CKR_FUNCTION_CANCELED;
                 clientPara.Message = string.Format("{0} {1}",
                     Common.Helper.GetLocalMsg("ERROR_PKCS11_GetCerts"),
-                    ApiCommon.GetP11ErrorMsg(0x00000050)
+                    ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_FUNCTION_CANCELED)
                     );
                 _jalterioP11Obj.CloseSession();
                 return clientPara;
@@ -1809,15 +1809,11 @@ namespace AlteVia.Api
                 var list = new List<X509Certificate2>();
                 foreach (var cert in item.Value)
                 {
-                    var ext = cert.Extensions.GetEnumerator();
-                    while (ext.MoveNext())
+                    foreach (var extension in cert.Extensions)
                     {
-                        var c = ext.Current;
-                        if (!(c is X509KeyUsageExtension))
+                        if (!(extension is X509KeyUsageExtension keyUsage))
                             continue;
-                        var ku = (X509KeyUsageExtension)c;
-                        var l = (int)(ku.KeyUsages & X509KeyUsageFlags.DigitalSignature);
-                        if (l > 0)
+                        if ((keyUsage.KeyUsages & X509KeyUsageFlags.DigitalSignature) != 0)
                         {
                             list.Add(cert);
                         }
@@ -1842,15 +1838,11 @@ namespace AlteVia.Api
                 var list = new List<X509Certificate2>();
                 foreach (var cert in item.Value)
                 {
-                    var ext = cert.Extensions.GetEnumerator();
-                    while (ext.MoveNext())
+                    foreach (var extension in cert.Extensions)
                     {
-                        var c = ext.Current;
-                        if (!(c is X509KeyUsageExtension))
+                        if (!(extension is X509KeyUsageExtension keyUsage))
                             continue;
-                        var ku = (X509KeyUsageExtension)c;
-                        var l = (int)(ku.KeyUsages & (X509KeyUsageFlags.DataEncipherment | X509KeyUsageFlags.KeyEncipherment));
-                        if (l > 0)
+                        if ((keyUsage.KeyUsages & (X509KeyUsageFlags.DataEncipherment | X509KeyUsageFlags.KeyEncipherment)) != 0)
                         {
                             list.Add(cert);
                         }

@@ -336,14 +336,14 @@ namespace AlteVia.Api
             {
                 string driverName = clientPara.ComETokenPara.P11DriverName;
                 string serial = string.Empty;
-                object dic;
+                object p11Obj;
                 LanneTro.JalterioETokenClass jalterioETokenObj = null;
                 // JalterioP11Dic is keyed by driver name and shared with code outside this class.
-                if (ApiCommon.JalterioP11Dic.TryGetValue(driverName, out dic))
+                if (ApiCommon.JalterioP11Dic.TryGetValue(driverName, out p11Obj))
                 {
-                    if (dic.GetType() == typeof(LanneTro.JalterioETokenClass))
+                    if (p11Obj.GetType() == typeof(LanneTro.JalterioETokenClass))
                     {
-                        jalterioETokenObj = (LanneTro.JalterioETokenClass)dic;
+                        jalterioETokenObj = (LanneTro.JalterioETokenClass)p11Obj;
                         serial = jalterioETokenObj.CurrentSmartCardSn;
                         if (jalterioETokenObj.Initialize(driverName) == (int)P11.CK_RV.CKR_OK)
                         {
@@ -360,14 +360,14 @@ namespace AlteVia.Api
                         jalterioETokenObj.AlreadyInit = false;
                         serial = string.Empty;
                     }
-                    else if (dic.GetType() == typeof(LanneTro.JalterioPKCS11Class))
+                    else if (p11Obj.GetType() == typeof(LanneTro.JalterioPKCS11Class))
                     {
-                        LanneTro.JalterioPKCS11Class monoP11 = (LanneTro.JalterioPKCS11Class)dic;
-                        serial = monoP11.CurrentSmartCardSn;
+                        LanneTro.JalterioPKCS11Class jalterioP11Obj = (LanneTro.JalterioPKCS11Class)p11Obj;
+                        serial = jalterioP11Obj.CurrentSmartCardSn;
                         // The generic object is finalized and removed before an ET object is added
                         // under the same key, because Add would throw on a key that already
                         // exists.
-                        monoP11.FinalizeSmartCard();
+                        jalterioP11Obj.FinalizeSmartCard();
                         ApiCommon.JalterioP11Dic.Remove(driverName);
                     }
                 }
@@ -377,7 +377,7 @@ namespace AlteVia.Api
                     jalterioETokenObj = new LanneTro.JalterioETokenClass();
                     // Registers the new object before Initialize runs, so the cache still holds it
                     // even when initialization fails.
-                    ApiCommon.JalterioP11Dic.Add(clientPara.ComETokenPara.P11DriverName, (object)jalterioETokenObj);
+                    ApiCommon.JalterioP11Dic.Add(clientPara.ComETokenPara.P11DriverName, jalterioETokenObj);
                 }
                 int results = jalterioETokenObj.Initialize(driverName);
                 if (results != (int)P11.CK_RV.CKR_OK)

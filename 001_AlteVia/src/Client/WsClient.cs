@@ -26,11 +26,11 @@ namespace AlteVia.Client
         /// Signalled by either Opened or Error, so Send wakes on both success and failure and must
         /// check the stored exception to tell them apart.
         /// </summary>
-        private System.Threading.AutoResetEvent _openedEvent = new AutoResetEvent(false);
-        private readonly WebSocketSession _orignSession;
+        private AutoResetEvent _openedEvent = new AutoResetEvent(false);
+        private readonly WebSocketSession _originSession;
         private Exception _wsClientErrorException;
-        public delegate void MessgeEventHandler(object sender, string message, object session);
-        public event MessgeEventHandler MessageReceived;
+        public delegate void MessageEventHandler(object sender, string message, object session);
+        public event MessageEventHandler MessageReceived;
         public WsClient(string url)
             : this(url, null)
         {
@@ -38,7 +38,7 @@ namespace AlteVia.Client
 
         public WsClient(string url, WebSocketSession session)
         {
-            _orignSession = session;
+            _originSession = session;
             // Empty and zero arguments leave sub-protocol, user agent, origin, version, TLS
             // protocols and buffer size to the library's handling of those values.
             this._wsClient = new WebSocket4Net.WebSocket(
@@ -50,7 +50,7 @@ namespace AlteVia.Client
                 origin: "",
                 version: WebSocketVersion.None,
                  httpConnectProxy: null,
-                 sslProtocols: SslProtocols.       None,
+                 sslProtocols: SslProtocols.None,
                  receiveBufferSize: 0
                  );
             this._wsClient.MessageReceived += this._wsClient_MessageReceived;
@@ -81,7 +81,7 @@ namespace AlteVia.Client
             {
                 // The originating session is handed back so a handler can reply to the peer that
                 // caused this relay; it is null when the one-argument constructor was used.
-                MessageReceived(this, e.Message.ToString(), _orignSession);
+                MessageReceived(this, e.Message, _originSession);
             }
         }
         /// <summary>

@@ -40,8 +40,8 @@ namespace AlteVia.Server
         {
             // Each call builds a new instance, so the tool check in the constructor runs before
             // every examination.
-            var sc = new SecurityCertificate(ca, ssl);
-            sc.ExamineProcedure();
+            var securityCertificate = new SecurityCertificate(ca, ssl);
+            securityCertificate.ExamineProcedure();
         }
 
         /// <summary>
@@ -56,13 +56,13 @@ namespace AlteVia.Server
                 GeneratePkcs12Certificates();
 
                 // Extracts CA certificate from CA PKCS#12 file.
-                var ca = ExractCAFromCAPkcs12ThenDelete();
+                var ca = ExtractCAFromCAPkcs12ThenDelete();
 
                 // Restore CA certificate to windows.
                 ReImportCAToWindows(ca);
 
                 // Restore CA certificate to firefox.
-                ReImportCAToFirfox(ca);
+                ReImportCAToFirefox(ca);
 
                 // Once the import to firefox flow are completed, delete the CA PKCS#12 file.
                 File.Delete(_ca.FileDefaultPath);
@@ -72,11 +72,11 @@ namespace AlteVia.Server
             }
 
             // Otherwise, issue certificate already exist, then tries to restroe CA certificate from windows.
-            var ca2 = RestoreCAFromWindows();
+            var restoredCa = RestoreCAFromWindows();
 
             // If retrieves resulted in an empty CA certificate, which means that the store was crashed or broken issue certificate,
             // then it requires to delete the issue certificate file and restart procedure again.
-            if (ca2 == null)
+            if (restoredCa == null)
             {
                 // Deletes the certificate file and restart the procedure from beginning. 
                 File.Delete(_ssl.FileDefaultPath);
@@ -89,14 +89,14 @@ namespace AlteVia.Server
             }
 
             // Once CA certificate are restored, then figures that it should reimport CA to Firefox or not.
-            if (IsFirefoxImported(ca2))
+            if (IsFirefoxImported(restoredCa))
             {
                 // Firefox imported CA already, skips the next steps.
                 return;
             }
 
             // In common case, user had removed CA certificate by mistake, simply imported CA to firefox.
-            ReImportCAToFirfox(ca2);
+            ReImportCAToFirefox(restoredCa);
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace AlteVia.Server
         /// <summary>
         /// Import CA certificate from existing issue certificate to firefox.
         /// </summary>
-        private void ReImportCAToFirfox(X509Certificate2 ca)
+        private void ReImportCAToFirefox(X509Certificate2 ca)
         {
             if (ca == null)
             {
@@ -221,7 +221,7 @@ namespace AlteVia.Server
         }
 
 
-        private X509Certificate2 ExractCAFromCAPkcs12ThenDelete()
+        private X509Certificate2 ExtractCAFromCAPkcs12ThenDelete()
         {
             // Loading the PKCS#12 file needs the CA password. Exporting as Cert keeps only the
             // public certificate, so the returned object does not depend on the file, and the file

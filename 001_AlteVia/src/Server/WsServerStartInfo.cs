@@ -57,16 +57,16 @@ namespace AlteVia.Server
             }
             set
             {
-                var toCnLang = string.Empty;
+                var cultureName = string.Empty;
                 // Values other than 0, 1 and 2 keep the empty name and select the invariant
                 // culture, the same as 0.
                 switch (value)
                 {
-                    case 0: toCnLang = ""; break;
-                    case 1: toCnLang = "zh-TW"; break;
-                    case 2: toCnLang = "zh-CN"; break;
+                    case 0: cultureName = ""; break;
+                    case 1: cultureName = "zh-TW"; break;
+                    case 2: cultureName = "zh-CN"; break;
                 }
-                Helper.ServerLanguage = new CultureInfo(toCnLang);
+                Helper.ServerLanguage = new CultureInfo(cultureName);
                 // Infralution's CultureManager is updated together with Helper so localized UI
                 // text follows the same culture.
                 CultureManager.ApplicationUICulture = Helper.ServerLanguage;
@@ -113,10 +113,10 @@ namespace AlteVia.Server
                 foreach (PropertyDescriptor descriptor in TypeDescriptor.GetProperties(this))
                 {
 	                // Properties without a DefaultValue attribute are left null.
-	                DefaultValueAttribute myAttribute = (DefaultValueAttribute)descriptor.Attributes[typeof(DefaultValueAttribute)];
-                    if (myAttribute != null)
+	                DefaultValueAttribute defaultValue = (DefaultValueAttribute)descriptor.Attributes[typeof(DefaultValueAttribute)];
+                    if (defaultValue != null)
                     {
-	                    descriptor.SetValue(this, myAttribute.Value);
+	                    descriptor.SetValue(this, defaultValue.Value);
                     }
                 }
 	        }
