@@ -18,7 +18,7 @@ namespace CyviTro
             {
                 // Only "-true", in any letter case, enables autostart; every other value disables
                 // it.
-                bool isAutoStart = args[0].ToLower() == "-true" ? true : false;
+                bool isAutoStart = args[0].ToLower() == "-true";
                 string productTitle = args[1];
                 SetLoggerPath(productTitle);
                 string appStartupPath = args[2];

@@ -29,7 +29,6 @@ namespace CyviTro
             {
                 // StartMenu folder and file full path Add Shortcut File Extensions (* .lnk).
                 string shortcutLocation = Path.Combine(GetStartUpFolder(), shortcutName + ".lnk");
-                string targetFileLocation = targetPath;
 
                 // An existing shortcut is never overwritten, so changed target or working folder
                 // values are not applied to it.
@@ -42,7 +41,7 @@ namespace CyviTro
                     IWshShortcut appShortcut = (IWshShortcut)shell.CreateShortcut(shortcutLocation);
 
                     // .lnk file target file (exe or bat, etc).
-                    appShortcut.TargetPath = targetFileLocation;
+                    appShortcut.TargetPath = targetPath;
 
                     // .lnk File working folder.
                     appShortcut.WorkingDirectory = workingDirPath;
@@ -72,7 +71,7 @@ namespace CyviTro
         /// <summary>
         /// Remove the Start menu shortcut.
         /// </summary>
-        /// <param name="shortcutName">Shortcut nmae</param>
+        /// <param name="shortcutName">Shortcut name</param>
         /// <returns>Result</returns>
         internal static bool DeleteStartupFolderShortcuts(string shortcutName)
         {
