@@ -167,7 +167,7 @@ namespace DorriTo
 			// Extensions are added before Generate because the signature covers them.
 			AddAuthorityKeyIdentifier(generator, issuerDN, issuerKeyPair, issuerSerialNumber);
 			AddSubjectKeyIdentifier(generator, subjectKeyPair);
-			AddBasicContraints(generator, isCertificateAuthority);
+			AddBasicConstraints(generator, isCertificateAuthority);
 
 			if (keyUsages != null) {
 				AddKeyUsage(generator, keyUsages);
@@ -220,7 +220,7 @@ namespace DorriTo
 			generator.AddExtension(X509Extensions.ExtendedKeyUsage, false, new ExtendedKeyUsage(extendedKeyUsages));
 		}
 
-		private static void AddBasicContraints(X509V3CertificateGenerator generator, bool isCertificateAuthority)
+		private static void AddBasicConstraints(X509V3CertificateGenerator generator, bool isCertificateAuthority)
 		{
 			generator.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(isCertificateAuthority));
 		}
@@ -292,7 +292,7 @@ namespace DorriTo
 		private static AsymmetricKeyParameter AsymmetricAlgorithmToAsymmetricKeyParameter(AsymmetricAlgorithm privateKey)
 		{
 			var parameters = (privateKey as RSACryptoServiceProvider).ExportParameters(true);
-			var keyParameter = new RsaPrivateCrtKeyParameters(
+			return new RsaPrivateCrtKeyParameters(
 				new BigInteger(1, parameters.Modulus),
 				new BigInteger(1, parameters.Exponent),
 				new BigInteger(1, parameters.D),
@@ -301,8 +301,6 @@ namespace DorriTo
 				new BigInteger(1, parameters.DP),
 				new BigInteger(1, parameters.DQ),
 				new BigInteger(1, parameters.InverseQ));
-
-			return keyParameter;
 		}
 
 		private static AsymmetricAlgorithm AsymmetricKeyParameterToAsymmetricAlgorithm(AsymmetricKeyParameter privateKey)
@@ -311,7 +309,6 @@ namespace DorriTo
 			// requires the key to be an RSA private key.
 			var asn1Sequence = (Asn1Sequence)Asn1Object.FromByteArray(PrivateKeyInfoFactory.CreatePrivateKeyInfo(privateKey).ParsePrivateKey().GetDerEncoded());
 
-			var sequenceLength = asn1Sequence.Count;
 			var keyStructure = RsaPrivateKeyStructure.GetInstance(asn1Sequence);
 
 			return DotNetUtilities.ToRSA(new RsaPrivateCrtKeyParameters(keyStructure.Modulus, keyStructure.PublicExponent, keyStructure.PrivateExponent, keyStructure.Prime1, keyStructure.Prime2, keyStructure.Exponent1, keyStructure.Exponent2, keyStructure.Coefficient));
