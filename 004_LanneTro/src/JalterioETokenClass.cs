@@ -196,8 +196,8 @@ namespace LanneTro
             }
             // With no slot at all nothing matches, which is 3 as below.
             int rv = 3;
-            int m = GetPresentSlotCount();
-            for (int i = 0; i < m; i++)
+            int slotCount = GetPresentSlotCount();
+            for (int i = 0; i < slotCount; i++)
             {
                 // Each probe switches the current slot. The search stops at the first slot that
                 // cannot be selected and returns that code. Without a match, the current slot is

@@ -218,8 +218,8 @@ namespace LanneTro
             }
             // With no slot at all nothing matches, which is 3 as below.
             int rv = 3;
-            int m = GetPresentSlotCount();
-            for (int i = 0; i < m; i++)
+            int slotCount = GetPresentSlotCount();
+            for (int i = 0; i < slotCount; i++)
             {
                 // Each probe switches the current slot. The first slot that cannot be selected
                 // ends the search with its code, and without a match the last slot tried stays
@@ -338,13 +338,13 @@ namespace LanneTro
             string model = strings.Length > 2 && !string.IsNullOrEmpty(strings[2]) ? strings[2].Trim() : string.Empty;
             // The firmware version joins raw fields 15 and 16 as "high.low", e.g. "2" and "10"
             // give "2.10". When both are missing, the result is "." rather than empty.
-            string high = strings.Length > 15 && !string.IsNullOrEmpty(strings[15]) ? strings[15].Trim() : string.Empty;
-            string low = strings.Length > 16 && !string.IsNullOrEmpty(strings[16]) ? strings[16].Trim() : string.Empty;
-            string firmwareRevision = string.Format("{0}.{1}", high, low);
+            string firmwareHigh = strings.Length > 15 && !string.IsNullOrEmpty(strings[15]) ? strings[15].Trim() : string.Empty;
+            string firmwareLow = strings.Length > 16 && !string.IsNullOrEmpty(strings[16]) ? strings[16].Trim() : string.Empty;
+            string firmwareRevision = string.Format("{0}.{1}", firmwareHigh, firmwareLow);
             // The hardware version is built the same way from raw fields 17 and 18.
-            string uh = strings.Length > 17 && !string.IsNullOrEmpty(strings[17]) ? strings[17].Trim() : string.Empty;
-            string ul = strings.Length > 18 && !string.IsNullOrEmpty(strings[18]) ? strings[18].Trim() : string.Empty;
-            string hardRevision = string.Format("{0}.{1}", uh, ul);
+            string hardwareHigh = strings.Length > 17 && !string.IsNullOrEmpty(strings[17]) ? strings[17].Trim() : string.Empty;
+            string hardwareLow = strings.Length > 18 && !string.IsNullOrEmpty(strings[18]) ? strings[18].Trim() : string.Empty;
+            string hardRevision = string.Format("{0}.{1}", hardwareHigh, hardwareLow);
             string currentSlotId = CurrentSlotId.ToString();
 
             // The output order differs from the raw string: the SN is inserted second and the
@@ -438,10 +438,10 @@ namespace LanneTro
         {
             // The slot value is meaningful only when GetLastRV reads 0 straight after this call.
             // Any driver call in between would replace the code being checked.
-            int gslotIndex = _jrsysP11Obj.GetSlotIndexByCertIndex(index);
+            int slotIndex = _jrsysP11Obj.GetSlotIndexByCertIndex(index);
             if (GetLastRV() == 0)
             {
-                return gslotIndex;
+                return slotIndex;
             }
             else
             {

@@ -7,9 +7,9 @@ namespace LanneTro
         static void Main(string[] args)
         {
             // Runs the single token sample, then waits for a key so the console stays open.
-            TestCase tc = new TestCase();
+            TestCase testCase = new TestCase();
 
-            tc.RsaSignedDataMircoSD();
+            testCase.RsaSignedDataMicroSD();
             Console.Read();
         }
     }

@@ -29,12 +29,12 @@ namespace LanneTro
             for (int i = 0; i <= 10; i++)
             {
                 ret = _jalterioSDObj.Init();
-                if (ret == true)
+                if (ret)
                     break;
             }
 
             // Every failure, whatever the cause, is reported as 1168 (card not found).
-            if (ret == true)
+            if (ret)
                 return 0;
             else
                 return 1168; // = GCA_CARD_NOT_FOUND
@@ -48,7 +48,7 @@ namespace LanneTro
         public int IsjrsysMicroSDPresent()
         {
             // A false result is mapped to the same 1168 code that Init uses.
-            if (_jalterioSDObj.IsjrsysMicroSDPresent() == true)
+            if (_jalterioSDObj.IsjrsysMicroSDPresent())
                 return 0;
             else
                 return 1168; // = GCA_CARD_NOT_FOUND
@@ -233,7 +233,7 @@ namespace LanneTro
         public int ChangePIN(string OldPIN, string NewPIN)
         {
             // Any failure, not only a wrong old PIN, is reported as 86.
-            if (_jalterioSDObj.ChangePIN(OldPIN, NewPIN) == true)
+            if (_jalterioSDObj.ChangePIN(OldPIN, NewPIN))
                 return 0;
             else
                 return 86; // 晶片卡登入密碼不正確
