@@ -54,13 +54,13 @@ namespace FenroBex
 
         public static LoggerPrinter Printer(string message, Type type)
         {
-            LogPrinter.SetLogMsg($"{type.ToString()}{Environment.NewLine}{message}");
+            LogPrinter.SetLogMsg($"{type}{Environment.NewLine}{message}");
             return LogPrinter;
         }
 
         public static LoggerPrinter Printer(string message, Type type, string category)
         {
-            LogPrinter.SetLogMsg($"{type.ToString()} [{category}]{Environment.NewLine}{message}");
+            LogPrinter.SetLogMsg($"{type} [{category}]{Environment.NewLine}{message}");
             return LogPrinter;
         }
 
@@ -75,13 +75,13 @@ namespace FenroBex
 
         public static LoggerPrinter Printer(string message, Exception exception, Type type)
         {
-            LogPrinter.SetLogMsg($"{type.ToString()}{Environment.NewLine}{message}{Environment.NewLine}StackTrace:{Environment.NewLine}{exception}");
+            LogPrinter.SetLogMsg($"{type}{Environment.NewLine}{message}{Environment.NewLine}StackTrace:{Environment.NewLine}{exception}");
             return LogPrinter;
         }
 
         public static LoggerPrinter Printer(string message, Exception exception, Type type, string category)
         {
-            LogPrinter.SetLogMsg($"{type.ToString()} [{category}]{Environment.NewLine}{message}{Environment.NewLine}StackTrace:{Environment.NewLine}{exception}");
+            LogPrinter.SetLogMsg($"{type} [{category}]{Environment.NewLine}{message}{Environment.NewLine}StackTrace:{Environment.NewLine}{exception}");
             return LogPrinter;
         }
     }
