@@ -35,7 +35,7 @@ namespace GalneLio
                 {
                     // Only an exact, case-sensitive "-debug" as the first argument turns on debug
                     // mode. Any other argument is ignored.
-                    isDebugMode = (args[0] == "-debug") ? true : false;
+                    isDebugMode = args[0] == "-debug";
                 }
                 SettingsManager.Register(new BelderelSettings(isDebugMode));
                 Application.Run(new FormMain());
