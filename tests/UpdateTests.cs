@@ -40,7 +40,7 @@ namespace Tests
             return doc.OuterXml;
         }
 
-        private string Check(string metaInfo) => new VersionUpdateUsecaseImpl(_product, _bus).Execute(new VersionUpdateInput(metaInfo)).ErrorMessage;
+        private string Check(string metaInfo) => new VersionUpdateUseCaseImpl(_product, _bus).Execute(new VersionUpdateInput(metaInfo)).ErrorMessage;
 
         [Fact]
         public void OnlyANewerVersionOfThisProductSignedWithItsKeyGoesOn()
@@ -50,7 +50,7 @@ namespace Tests
             Assert.Equal(Helper.GetLocalMsg("INFO_CheckNewVersion"), Check("not xml"));
             Assert.Equal(Helper.GetLocalMsg("ERROR_CheckNewVersion_InvalidPublicKey"), Check(Description("GalneLio", "9.0.0.0", key)));
 
-            var productModulus = (string)typeof(VersionUpdateUsecaseImpl).GetField("_xmlPublicKey", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
+            var productModulus = (string)typeof(VersionUpdateUseCaseImpl).GetField("_xmlPublicKey", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
             Assert.Equal(Helper.GetLocalMsg("ERROR_CheckNewVersion_InvalidXML"), Check(Description("GalneLio", "9.0.0.0", key, productModulus)));
         }
 
@@ -75,9 +75,9 @@ namespace Tests
             File.WriteAllText(description, Description("AnotherProduct", "9.0.0.0", new RSACryptoServiceProvider(1024)));
             config.ChangeToolXmlUrl(description);
             _repository.Save(config);
-            var window = new FormAutoUpdaterViewModel(_product, new VersionUpdateUsecaseImpl(_product, _bus));
+            var window = new FormAutoUpdaterViewModel(_product, new VersionUpdateUseCaseImpl(_product, _bus));
             var views = ViewEventBusFactory.Create();
-            Action<VersionUpdateTrigged> toWindow = e => window.VersionUpdate(e.MetaInfo);
+            Action<VersionUpdateTriggered> toWindow = e => window.VersionUpdate(e.MetaInfo);
             views.Subscribe(toWindow);
             try
             {
@@ -99,7 +99,7 @@ namespace Tests
             config.ChangeToolXmlUrl(description);
             _repository.Save(config);
             var checkedInfo = new List<string>();
-            Action<VersionUpdateTrigged> seen = e => checkedInfo.Add(e.MetaInfo);
+            Action<VersionUpdateTriggered> seen = e => checkedInfo.Add(e.MetaInfo);
             ViewEventBusFactory.Create().Subscribe(seen);
             try
             {

@@ -11,7 +11,7 @@ public static class AssemblyInfo
     {
         get {
             try {
-                return Assembly.GetCallingAssembly().GetName().Name.ToString();
+                return Assembly.GetCallingAssembly().GetName().Name;
             }
             catch (Exception) {
                 return String.Empty;
@@ -24,7 +24,7 @@ public static class AssemblyInfo
     {
         get {
             try {
-                return Assembly.GetCallingAssembly().GetName().FullName.ToString();
+                return Assembly.GetCallingAssembly().GetName().FullName;
             }
             catch (Exception) {
                 return String.Empty;

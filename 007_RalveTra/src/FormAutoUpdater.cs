@@ -29,7 +29,7 @@ namespace RalveTra
             _viewModel = new FormAutoUpdaterViewModel();
             _viewModel.PropertyChanged += _viewModel_PropertyChanged;
             _viewEventBus = ViewEventBusFactory.Create();
-            _viewEventBus.Subscribe<VersionUpdateTrigged>(ViewEventHandler);
+            _viewEventBus.Subscribe<VersionUpdateTriggered>(ViewEventHandler);
         }
         
         /// <summary>
@@ -95,9 +95,9 @@ namespace RalveTra
 
         private void ViewEventHandler(ViewEvent e)
         {
-            if (e is VersionUpdateTrigged)
+            if (e is VersionUpdateTriggered)
             {
-                _viewModel.VersionUpdate(((VersionUpdateTrigged)e).MetaInfo);
+                _viewModel.VersionUpdate(((VersionUpdateTriggered)e).MetaInfo);
             }
         }
 
@@ -142,13 +142,13 @@ namespace RalveTra
                 }
                 else
                 {
-                    Logger.Printer(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), ex as Exception, typeof(FormAutoUpdater), "DownloadFileAsync").ToError();
+                    Logger.Printer(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), ex, typeof(FormAutoUpdater), "DownloadFileAsync").ToError();
                     MessageBox.Show(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), _viewModel.ProductTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
                 }
             }
             catch (Exception ex)
             {
-                Logger.Printer(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), ex as Exception, typeof(FormAutoUpdater), "DownloadFileAsync").ToError();
+                Logger.Printer(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), ex, typeof(FormAutoUpdater), "DownloadFileAsync").ToError();
                 MessageBox.Show(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), _viewModel.ProductTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
             }
         }
@@ -190,7 +190,7 @@ namespace RalveTra
             }
             catch (Exception ex)
             {
-                Logger.Printer(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), ex as Exception, typeof(FormAutoUpdater), "wc_DownloadFileCompleted").ToError();
+                Logger.Printer(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), ex, typeof(FormAutoUpdater), "wc_DownloadFileCompleted").ToError();
                 MessageBox.Show(I18nUtils.GetLocalMsg("WARNING_DownloadFileAsync_FAILDOWNLOAD"), _viewModel.ProductTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
             }
         }
@@ -260,7 +260,7 @@ namespace RalveTra
             catch(Exception ex)
             {
                 // A read or hash failure is logged and yields an empty string instead of throwing.
-                Logger.Printer(ex.Message, ex as Exception, typeof(ToolUtils), "GetCheckSum").ToError();
+                Logger.Printer(ex.Message, ex, typeof(ToolUtils), "GetCheckSum").ToError();
             }
             return string.Empty;
         }

@@ -27,7 +27,7 @@ namespace RalveTra
             this.CloseToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
             this.notifyIcon_Main = new System.Windows.Forms.NotifyIcon(this.components);
-            this.metroToolTip_ServerStaus = new MetroFramework.Components.MetroToolTip();
+            this.metroToolTip_ServerStatus = new MetroFramework.Components.MetroToolTip();
             this.dbpanel_Container = new RalveTra.Component.DoubleBufferedPanel();
             this.ucMenu = new RalveTra.UserControls.UcMenu();
             this.dbpanel_Main = new RalveTra.Component.DoubleBufferedPanel();
@@ -101,11 +101,11 @@ namespace RalveTra
             this.notifyIcon_Main.ContextMenuStrip = this.contextMenuStrip_Main;
             this.notifyIcon_Main.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.notifyIcon_Main_MouseDoubleClick);
             // 
-            // metroToolTip_ServerStaus
+            // metroToolTip_ServerStatus
             // 
-            this.metroToolTip_ServerStaus.Style = MetroFramework.MetroColorStyle.Blue;
-            this.metroToolTip_ServerStaus.StyleManager = null;
-            this.metroToolTip_ServerStaus.Theme = MetroFramework.MetroThemeStyle.Light;
+            this.metroToolTip_ServerStatus.Style = MetroFramework.MetroColorStyle.Blue;
+            this.metroToolTip_ServerStatus.StyleManager = null;
+            this.metroToolTip_ServerStatus.Theme = MetroFramework.MetroThemeStyle.Light;
             // 
             // dbpanel_Container
             // 
@@ -162,7 +162,7 @@ namespace RalveTra
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem CloseToolStripMenuItem;
         private RalveTra.Component.DoubleBufferedPanel dbpanel_Main;
-        private MetroFramework.Components.MetroToolTip metroToolTip_ServerStaus;
+        private MetroFramework.Components.MetroToolTip metroToolTip_ServerStatus;
         private System.Windows.Forms.NotifyIcon notifyIcon_Main;
         private System.Windows.Forms.Label label1;
         private RalveTra.Component.DoubleBufferedPanel dbpanel_Container;

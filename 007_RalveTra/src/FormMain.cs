@@ -53,7 +53,7 @@ namespace RalveTra
 
             this._viewEventBus.Subscribe<CloseClicked>(ViewEventHandler);
 
-            this._viewEventBus.Subscribe<SeverStatusChanged>(ViewEventHandler);
+            this._viewEventBus.Subscribe<ServerStatusChanged>(ViewEventHandler);
 
             this._viewEventBus.Subscribe<MouseLeftClickedOnPanel>(ViewEventHandler);
 
@@ -133,7 +133,7 @@ namespace RalveTra
 
                 // The timeout of 5 is in milliseconds; Windows clamps balloon timeouts to its own
                 // minimum, so the tip stays up longer than this.
-                notifyIcon_Main.ShowBalloonTip(5, message, "\r\n>>>>>>>>".Trim(), ToolTipIcon.Warning);
+                notifyIcon_Main.ShowBalloonTip(5, message, ">>>>>>>>", ToolTipIcon.Warning);
             }
             finally
             {
@@ -195,7 +195,7 @@ namespace RalveTra
 
         private void LaunchtoolStripMenuItem_Click(object sender, EventArgs e)
         {
-            _viewEventBus.Post(new LunchStripMenuClicked());
+            _viewEventBus.Post(new LaunchStripMenuClicked());
         }
 
         private void StoptoolStripMenuItem_Click(object sender, EventArgs e)
@@ -219,12 +219,12 @@ namespace RalveTra
 
         private void CloseToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            FinailzeForm();
+            FinalizeForm();
         }
 
         private void FormSecurityTool_FormClosed(object sender, FormClosedEventArgs e)
         {
-            FinailzeForm();
+            FinalizeForm();
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace RalveTra
         /// Shared by the tray Close item and FormClosed; Environment.Exit ends the process, so code
         /// after this call never runs.
         /// </summary>
-        private void FinailzeForm()
+        private void FinalizeForm()
         {
             if (this.notifyIcon_Main != null)
             {
@@ -371,9 +371,9 @@ namespace RalveTra
                 // change.
                 this.ShowBalloonTip();
             }
-            if (e is SeverStatusChanged)
+            if (e is ServerStatusChanged)
             {
-                var serverStatusChanged = (SeverStatusChanged)e;
+                var serverStatusChanged = (ServerStatusChanged)e;
 
                 var status = serverStatusChanged.ServerStatus;
 
@@ -480,7 +480,7 @@ namespace RalveTra
                 return;
             }
 
-            metroToolTip_ServerStaus.SetToolTip(c, message);
+            metroToolTip_ServerStatus.SetToolTip(c, message);
         }
 
         /// <summary>
@@ -528,7 +528,7 @@ namespace RalveTra
         {
             NativeMethods.ReleaseCapture();
 
-            NativeMethods.SendMessage(this.Handle, Convert.ToUInt32(0xA1), new IntPtr(0x2), IntPtr.Zero);
+            NativeMethods.SendMessage(this.Handle, 0xA1, new IntPtr(0x2), IntPtr.Zero);
         }
 
         private void FormSecurityTool_MouseDown(object sender, MouseEventArgs e)

@@ -48,7 +48,7 @@ namespace RalveTra
         /// <summary>
         /// Throws if called before Register, so startup order matters.
         /// </summary>
-        public static Settings Resovle()
+        public static Settings Resolve()
         {
             lock (_lock)
             {

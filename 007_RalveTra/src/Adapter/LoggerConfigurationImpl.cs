@@ -10,7 +10,7 @@ namespace RalveTra.Adapter
     /// </summary>
     public class LoggerConfigurationImpl : LoggerConfiguration
     {
-        public LoggerConfigurationImpl() : this(SettingsManager.Resovle())
+        public LoggerConfigurationImpl() : this(SettingsManager.Resolve())
         {
         }
 

@@ -60,7 +60,7 @@ namespace RalveTra.Adapter
             try
             {
                 using (var web = new WebClient { Encoding = Encoding.UTF8 })
-                    _viewEventBus.Post(new VersionUpdateTrigged(web.DownloadString(_systemConfigRepository.get().ToolXmlUrl)), _windowContext);
+                    _viewEventBus.Post(new VersionUpdateTriggered(web.DownloadString(_systemConfigRepository.get().ToolXmlUrl)), _windowContext);
             }
             catch (Exception e)
             {

@@ -64,14 +64,14 @@ namespace RalveTra.Config
                     // LocalAppData\Temp\ProductName\.Config\ProductVersion.
                     // GetPreviousConfigFileName depends on this layout, since it scans the parent
                     // .Config directory for sibling version folders.
-                    string filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Path.Combine(@"Temp", Path.Combine(System.Windows.Forms.Application.ProductName, Path.Combine(".Config", System.Windows.Forms.Application.ProductVersion))));
-                    if (!Directory.Exists(filename))
+                    string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Path.Combine(@"Temp", Path.Combine(System.Windows.Forms.Application.ProductName, Path.Combine(".Config", System.Windows.Forms.Application.ProductVersion))));
+                    if (!Directory.Exists(folder))
                     {
-                        Directory.CreateDirectory(filename);
+                        Directory.CreateDirectory(folder);
                     }
                     // The directory path is kept in Settings.Default.SettingsKey, so later reads
                     // reuse it. They still recreate the directory if it was removed.
-                    Settings.Default.SettingsKey = filename;
+                    Settings.Default.SettingsKey = folder;
                 }
                 else if (!System.IO.Directory.Exists(Settings.Default.SettingsKey))
                 {

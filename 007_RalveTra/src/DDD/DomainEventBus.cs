@@ -15,7 +15,7 @@ namespace RalveTra.DDD
         ///<summary>
         /// Move the aggregate's DomainEvents to publish list.
         ///</summary>
-        void PostAll<T>(AggregateRoot<T> systemConfig);
+        void PostAll<T>(AggregateRoot<T> aggregate);
 
         ///<summary>
         /// Attach the handle to the event handler.

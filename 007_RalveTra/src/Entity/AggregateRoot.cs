@@ -120,17 +120,17 @@ namespace RalveTra.Entity
         /// </summary>
         internal void ChangeURLWhitelist(List<string> urls)
         {
-            List<string> _urls = new List<string>();
+            List<string> validUrls = new List<string>();
             foreach (string url in urls)
             {
                 string u = url.Trim();
                 if (!string.IsNullOrEmpty(u) && Utils.UrlUtils.IsValidUrl(u))
                 {
                     u = u.TrimEnd('.', ':', '/', '=');
-                    _urls.Add(u);
+                    validUrls.Add(u);
                 }
             }
-            _urlWhitelist = _urls.Distinct().ToList();
+            _urlWhitelist = validUrls.Distinct().ToList();
             // The event carries the current filter flag so subscribers always get both values
             // together.
             AddDomainEvent(new Event.URLWhitelistChanged(_id, _urlWhitelist, _urlFilterEnabled));

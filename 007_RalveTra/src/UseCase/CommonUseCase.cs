@@ -110,12 +110,12 @@ namespace RalveTra.UseCase
         /// </summary>
         public OptionInfo(int connectionMode = 2,
                           string toolXmlUrl = "http://update-server.example:90/SecurityTool/GENERAL/ToolVersion.xml",
-                          bool InSystemWhenNarrow = true,
+                          bool inSystemTrayWhenClosed = true,
                           bool isDebugMode = false)
         {
             ConnectionMode = connectionMode;
             ToolXmlUrl = toolXmlUrl;
-            InSystemTrayWhenClosed = InSystemWhenNarrow;
+            InSystemTrayWhenClosed = inSystemTrayWhenClosed;
             IsDebugMode = isDebugMode;
         }
 
@@ -322,7 +322,7 @@ namespace RalveTra.UseCase
     /// signature, download URLs, newer version. Any failure returns a message instead of update
     /// data.
     /// </summary>
-    internal class VersionUpdateUsecaseImpl : VersionUpdateUseCase, UseCase<VersionUpdateInput, VersionUpdateOutput>
+    internal class VersionUpdateUseCaseImpl : VersionUpdateUseCase, UseCase<VersionUpdateInput, VersionUpdateOutput>
     {
         /// <summary>
         /// Base64 RSA modulus. The XML must carry exactly this modulus, and it is the key used to
@@ -333,14 +333,14 @@ namespace RalveTra.UseCase
         private readonly Settings _settings;
         private readonly DomainEventBus _domainEventBus;
 
-        public VersionUpdateUsecaseImpl() : this(
-            SettingsManager.Resovle(),
+        public VersionUpdateUseCaseImpl() : this(
+            SettingsManager.Resolve(),
             DomainEventBusFactory.Create()
         )
         {
         }
 
-        public VersionUpdateUsecaseImpl(Settings settings, DomainEventBus domainEventBus)
+        public VersionUpdateUseCaseImpl(Settings settings, DomainEventBus domainEventBus)
         {
             _settings = settings;
             _domainEventBus = domainEventBus;
@@ -363,7 +363,7 @@ namespace RalveTra.UseCase
             }
             catch (Exception ex)
             {
-                Logger.Printer("Failed to parse xml file", ex, typeof(VersionUpdateUsecaseImpl), "Execute").ToError();
+                Logger.Printer("Failed to parse xml file", ex, typeof(VersionUpdateUseCaseImpl), "Execute").ToError();
                 return new VersionUpdateOutput(I18nUtils.GetLocalMsg("INFO_CheckNewVersion"));
             }
 
@@ -374,7 +374,7 @@ namespace RalveTra.UseCase
                 return new VersionUpdateOutput(I18nUtils.GetLocalMsg("INFO_CheckNewVersion"));
             }
 
-            string publicKey = GetPubliKey(xdoc);
+            string publicKey = GetPublicKey(xdoc);
             // This is a string comparison of the embedded modulus and only gates the check.
             // VerifyXmlFile does the cryptographic verification.
             if (string.IsNullOrEmpty(publicKey) || publicKey != _xmlPublicKey)
@@ -418,7 +418,7 @@ namespace RalveTra.UseCase
             }
             catch
             {
-                Logger.Printer("Failed to get product name", typeof(VersionUpdateUsecaseImpl), "GetProductName").ToError();
+                Logger.Printer("Failed to get product name", typeof(VersionUpdateUseCaseImpl), "GetProductName").ToError();
                 return string.Empty;
             }
         }
@@ -427,7 +427,7 @@ namespace RalveTra.UseCase
         /// Returns the first Modulus found under KeyInfo/KeyValue/RSAKeyValue in a root-level
         /// Signature, or an empty string if none exists.
         /// </summary>
-        private string GetPubliKey(XDocument xdoc)
+        private string GetPublicKey(XDocument xdoc)
         {
             foreach (XElement xElement in xdoc.Root.Elements())
             {
@@ -479,7 +479,7 @@ namespace RalveTra.UseCase
             }
             catch
             {
-                Logger.Printer("Failed to get version", typeof(VersionUpdateUsecaseImpl), "GetVersion").ToError();
+                Logger.Printer("Failed to get version", typeof(VersionUpdateUseCaseImpl), "GetVersion").ToError();
                 return string.Empty;
             }
         }
@@ -492,7 +492,7 @@ namespace RalveTra.UseCase
             }
             catch
             {
-                Logger.Printer("Failed to get checksum", typeof(VersionUpdateUsecaseImpl), "GetCheckSum").ToError();
+                Logger.Printer("Failed to get checksum", typeof(VersionUpdateUseCaseImpl), "GetCheckSum").ToError();
                 return string.Empty;
             }
         }
@@ -561,13 +561,12 @@ namespace RalveTra.UseCase
                         Modulus = Convert.FromBase64String(_xmlPublicKey),
                         Exponent = exponent
                     });
-                    bool result = signedXml.CheckSignature(rsa);
-                    return result;
+                    return signedXml.CheckSignature(rsa);
                 }
             }
             catch (Exception ex)
             {
-                Logger.Printer("Failed to verify xml file", ex, typeof(VersionUpdateUsecaseImpl), "VerifyXmlFile").ToError();
+                Logger.Printer("Failed to verify xml file", ex, typeof(VersionUpdateUseCaseImpl), "VerifyXmlFile").ToError();
                 return false;
             }
         }

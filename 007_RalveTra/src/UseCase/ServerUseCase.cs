@@ -28,7 +28,7 @@ namespace RalveTra.UseCase
         private readonly ServerManager _serverManager;
         private readonly DomainEventBus _domainEventBus;
 
-        public ServerUseCaseImpl() : this(SettingsManager.Resovle(), new SystemConfigRepositoryImpl(), ServerManagerFactory.Create(), DomainEventBusFactory.Create())
+        public ServerUseCaseImpl() : this(SettingsManager.Resolve(), new SystemConfigRepositoryImpl(), ServerManagerFactory.Create(), DomainEventBusFactory.Create())
         {
         }
 
@@ -64,7 +64,7 @@ namespace RalveTra.UseCase
                 _serverManager.Start(context, eventHandlers);
                 _domainEventBus.Post(new ServerStarted());
             }
-            catch (CerttificateProcessingException e)
+            catch (CertificateProcessingException e)
             {
                 // Without its certificates the secure server can't run; the plain one still serves.
                 Logger.Printer("Failed to process the SSL certificates.", e, typeof(ServerUseCaseImpl), nameof(Start)).ToError();

@@ -7,7 +7,7 @@ namespace RalveTra.UserControls
     /// </summary>
     public class UcAbout : UcBase
     {
-        public UcAbout() : this(SettingsManager.Resovle().Product)
+        public UcAbout() : this(SettingsManager.Resolve().Product)
         {
         }
 

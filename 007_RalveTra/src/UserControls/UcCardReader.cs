@@ -18,7 +18,7 @@ namespace RalveTra.UserControls
         private readonly TextBox _gca = Info();
         private readonly TextBox _eToken = Info();
 
-        public UcCardReader() : this(SettingsManager.Resovle().License)
+        public UcCardReader() : this(SettingsManager.Resolve().License)
         {
         }
 

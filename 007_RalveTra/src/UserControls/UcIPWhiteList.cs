@@ -25,7 +25,7 @@ namespace RalveTra.UserControls
                 if (_viewModel.Add(url.Text.Trim()))
                     url.Clear();
                 else
-                    MessageBox.Show(url.Text + " is not a URL.", SettingsManager.Resovle().Product.Title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(url.Text + " is not a URL.", SettingsManager.Resolve().Product.Title, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             };
             var remove = new Button { Text = "Remove", AutoSize = true };
             remove.Click += (sender, e) =>

@@ -34,7 +34,7 @@ namespace RalveTra.UserControls
 
             // All three events share one handler.
             _viewEventBus.Subscribe<MainFormLoaded>(ViewEventHandler);
-            _viewEventBus.Subscribe<LunchStripMenuClicked>(ViewEventHandler);
+            _viewEventBus.Subscribe<LaunchStripMenuClicked>(ViewEventHandler);
             _viewEventBus.Subscribe<StopStripMenuClicked>(ViewEventHandler);
         }
         #endregion
@@ -83,7 +83,7 @@ namespace RalveTra.UserControls
 
                     var message = I18nUtils.GetLocalMsg("INFO_ServerStart_isOverLimitDate");
 
-                    ViewEventBus.Post(new SeverStatusChanged(ServerStatus.Expired, message));
+                    ViewEventBus.Post(new ServerStatusChanged(ServerStatus.Expired, message));
 
                     _changeMagnifierMetroToolTip(btn_ServerSwitch, message);
                     btn_ServerSwitch.BackgroundImage = Resources.pic_serverSwitch;
@@ -118,7 +118,7 @@ namespace RalveTra.UserControls
                     }
                     
 
-                    ViewEventBus.Post(new SeverStatusChanged(serverStatus, I18nUtils.GetLocalMsg("INFO_HideForm_ServerStart") + desc));
+                    ViewEventBus.Post(new ServerStatusChanged(serverStatus, I18nUtils.GetLocalMsg("INFO_HideForm_ServerStart") + desc));
 
                     _changeMagnifierMetroToolTip(btn_ServerSwitch, I18nUtils.GetLocalMsg("INFO_ServerStart") + desc);
                     btn_ServerSwitch.BackgroundImage = Resources.pic_serverSwitch2;
@@ -128,7 +128,7 @@ namespace RalveTra.UserControls
 
                 if (serverStatus == ServerStatus.Offline)
                 {
-                    ViewEventBus.Post(new SeverStatusChanged(serverStatus, I18nUtils.GetLocalMsg("INFO_HideForm_ServerStop")));
+                    ViewEventBus.Post(new ServerStatusChanged(serverStatus, I18nUtils.GetLocalMsg("INFO_HideForm_ServerStop")));
 
                     _changeMagnifierMetroToolTip(btn_ServerSwitch, I18nUtils.GetLocalMsg("INFO_ServerStop"));
                     btn_ServerSwitch.BackgroundImage = Resources.pic_serverSwitch;
@@ -138,7 +138,7 @@ namespace RalveTra.UserControls
 
                 if (serverStatus == ServerStatus.Error)
                 {
-                    ViewEventBus.Post(new SeverStatusChanged(serverStatus, I18nUtils.GetLocalMsg("ERROR_ServerStart")));
+                    ViewEventBus.Post(new ServerStatusChanged(serverStatus, I18nUtils.GetLocalMsg("ERROR_ServerStart")));
 
                     _changeMagnifierMetroToolTip(btn_ServerSwitch, I18nUtils.GetLocalMsg("INFO_ServerStop"));
                     btn_ServerSwitch.BackgroundImage = Resources.pic_serverSwitch;
@@ -154,7 +154,7 @@ namespace RalveTra.UserControls
                         _viewModel.ProductTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning,
                         MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
 
-                    ViewEventBus.Post(new SeverStatusChanged(serverStatus, 
+                    ViewEventBus.Post(new ServerStatusChanged(serverStatus, 
                         I18nUtils.GetLocalMsg("ERROR_ServerStart") + I18nUtils.GetLocalMsg("WARNING_ChangeService")));
 
                     _changeMagnifierMetroToolTip(btn_ServerSwitch, I18nUtils.GetLocalMsg("INFO_ServerStart"));
@@ -167,10 +167,10 @@ namespace RalveTra.UserControls
             if (e.PropertyName == "IsDataReceiving")
             {
                 if (_viewModel.IsDataReceiving)
-                    RestartFlasIconTimer();
+                    RestartFlashIconTimer();
                 else
                 {
-                    StopFlasIconTimer();
+                    StopFlashIconTimer();
 
                     // The timer is stopped first and then "off" is posted, so a pending tick
                     // cannot leave the signal lit.
@@ -189,7 +189,7 @@ namespace RalveTra.UserControls
                 InitializeOnce();
             }
 
-            if(e is LunchStripMenuClicked)
+            if(e is LaunchStripMenuClicked)
             {
                 _viewModel.StartServer();
             }
@@ -298,27 +298,25 @@ namespace RalveTra.UserControls
             lbl_ConnectionTime.Visible = false;
             // This matches the format timer_Tick produces for zero seconds, so the label reads the
             // same after a stop as at the start of a new run.
-            var connectTime = "0  d a y s  0 0  h  0 0  m  0 0  s";
-
-            lbl_ConnectionTime.Text = connectTime;
+            lbl_ConnectionTime.Text = "0  d a y s  0 0  h  0 0  m  0 0  s";
         }
 
-        private void RestartFlasIconTimer()
+        private void RestartFlashIconTimer()
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new MethodInvoker(() => { RestartFlasIconTimer(); }));
+                this.Invoke(new MethodInvoker(() => { RestartFlashIconTimer(); }));
                 return;
             }
             
             timer_FlashIcon.Enabled = true;
         }
 
-        private void StopFlasIconTimer()
+        private void StopFlashIconTimer()
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new MethodInvoker(() => { StopFlasIconTimer(); }));
+                this.Invoke(new MethodInvoker(() => { StopFlashIconTimer(); }));
                 return;
             }
 
@@ -339,12 +337,10 @@ namespace RalveTra.UserControls
 
             // The "0 0" format pads to two digits with a space between them, which matches the
             // letter-spaced style of the labels. For example, 5 renders as "0 5".
-            var connectTime = days.ToString() + "  d a y s  " 
+            lbl_ConnectionTime.Text = days.ToString() + "  d a y s  " 
                 + hours.ToString("0 0") + "  h  " 
                 + minutes.ToString("0 0") + "  m  " 
                 + seconds.ToString("0 0") + "  s";
-
-            lbl_ConnectionTime.Text = connectTime;
         }
 
         private void timer_FlashIcon_Tick(object sender, EventArgs e)

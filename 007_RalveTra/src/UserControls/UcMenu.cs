@@ -28,7 +28,7 @@ namespace RalveTra.UserControls
 
         private void UcMenu_Load(object sender, EventArgs e)
         {
-            InitalizeOnce();
+            InitializeOnce();
 
         }
 
@@ -36,7 +36,7 @@ namespace RalveTra.UserControls
         /// Guard so the visibility and colour setup runs only once per instance, even if Load is
         /// raised again.
         /// </summary>
-        private void InitalizeOnce()
+        private void InitializeOnce()
         {
             if (_initialized)
                 return;

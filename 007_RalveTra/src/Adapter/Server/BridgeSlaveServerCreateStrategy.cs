@@ -29,7 +29,7 @@ namespace RalveTra.Adapter.Server
             {
                 try
                 {
-                    var ports = RegisiterToMaster(startContext.Network.WsPort, TimeSpan.FromSeconds(5));
+                    var ports = RegisterToMaster(startContext.Network.WsPort, TimeSpan.FromSeconds(5));
                     var newArgs = startContext.CloneWithNewPorts(ports.DistributeWsPort, ports.DistributeWssPort);
 
                     _normalStartupStrategy = new NormalServerCreateStrategy();
@@ -77,7 +77,7 @@ namespace RalveTra.Adapter.Server
         /// Sends one RegisterOwner request and waits up to the timeout for a reply of the form
         /// "wsPort,wssPort", e.g. "9001,9002".
         /// </summary>
-        private Ports RegisiterToMaster(int wsPort, TimeSpan timeout)
+        private Ports RegisterToMaster(int wsPort, TimeSpan timeout)
         {
             var tcs = new TaskCompletionSource<Ports>();
             // The request's user key combines domain, user name and Windows session id, so each

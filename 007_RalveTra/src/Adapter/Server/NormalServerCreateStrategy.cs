@@ -63,14 +63,14 @@ namespace RalveTra.Adapter.Server
                 }
                 catch (Exception ex)
                 {
-                    throw new CerttificateProcessingException("Failed to process SSL certificate.", ex);
+                    throw new CertificateProcessingException("Failed to process SSL certificate.", ex);
                 }
 
                 // Checked again after examination because the secure server needs the PKCS#12 file
                 // on disk.
                 if (!File.Exists(sslCertificate.FileDefaultPath))
                 {
-                    throw new CerttificateProcessingException("SSL Certificate file not found.");
+                    throw new CertificateProcessingException("SSL Certificate file not found.");
                 }
 
                 // create wss service
@@ -84,23 +84,16 @@ namespace RalveTra.Adapter.Server
 
         private WsServerConfig CreateServerConfig(int port)
         {
-            WsServerConfig wsServerConfig;
-
-            wsServerConfig = new WsServerConfig("WsServer", port);
-
-            return wsServerConfig;
+            return new WsServerConfig("WsServer", port);
         }
 
         private WsServerConfig CreateSecureServerConfig(int port, string pkcs12FilePath, string password)
         {
-            WsServerConfig sslServerConfig;
-            sslServerConfig = new WsServerConfig("WssServer", port, new WsServerConfig.WsServerSSLCertConfig
+            return new WsServerConfig("WssServer", port, new WsServerConfig.WsServerSSLCertConfig
             {
                 FilePath = pkcs12FilePath,
                 Password = password
             });
-
-            return sslServerConfig;
         }
 
         /// <summary>
@@ -177,13 +170,13 @@ namespace RalveTra.Adapter.Server
                 // Returns null when the file is absent rather than throwing.
                 if (File.Exists(FileDefaultPath))
                 {
-                    SecureString ppss = new SecureString();
+                    SecureString securePassword = new SecureString();
                     foreach (char c in passChar)
                     {
-                        ppss.AppendChar(c);
+                        securePassword.AppendChar(c);
                     }
 
-                    return new X509Certificate2(FileDefaultPath, ppss);
+                    return new X509Certificate2(FileDefaultPath, securePassword);
                 }
                 else
                 {
@@ -234,13 +227,13 @@ namespace RalveTra.Adapter.Server
             {
                 if (File.Exists(FileDefaultPath))
                 {
-                    SecureString ppss = new SecureString();
+                    SecureString securePassword = new SecureString();
                     foreach (char c in passChar)
                     {
-                        ppss.AppendChar(c);
+                        securePassword.AppendChar(c);
                     }
 
-                    return new X509Certificate2(FileDefaultPath, ppss);
+                    return new X509Certificate2(FileDefaultPath, securePassword);
                 }
                 else
                 {

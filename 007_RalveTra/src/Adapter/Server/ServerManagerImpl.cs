@@ -45,7 +45,7 @@ namespace RalveTra.Adapter.Server
                     _serverContext = strategy.Create(startContext);
                 }
             }
-            catch (CerttificateProcessingException)
+            catch (CertificateProcessingException)
             {
                 throw;
             }

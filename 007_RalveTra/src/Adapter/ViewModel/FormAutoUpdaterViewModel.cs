@@ -37,7 +37,7 @@ namespace RalveTra.Adapter.ViewModel
         /// </summary>
         public string FilePath { get; private set; }
 
-        internal FormAutoUpdaterViewModel() : this(SettingsManager.Resovle(), new VersionUpdateUsecaseImpl()) { }
+        internal FormAutoUpdaterViewModel() : this(SettingsManager.Resolve(), new VersionUpdateUseCaseImpl()) { }
 
         internal FormAutoUpdaterViewModel(Settings settings, VersionUpdateUseCase versionUpdateUseCase)
         {

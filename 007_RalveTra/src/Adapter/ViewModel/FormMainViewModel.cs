@@ -56,7 +56,7 @@ namespace RalveTra.Adapter.ViewModel
             private set => SetProperty(ref _showIPWhitelistPage, value);
         }
 
-        internal FormMainViewModel() : this(SettingsManager.Resovle(), new LaunchUseCaseImpl(), DomainEventBusFactory.Create()) { }
+        internal FormMainViewModel() : this(SettingsManager.Resolve(), new LaunchUseCaseImpl(), DomainEventBusFactory.Create()) { }
 
         internal FormMainViewModel(Settings settings, LaunchUseCase launchUseCase, DomainEventBus domainEventBus)
         {

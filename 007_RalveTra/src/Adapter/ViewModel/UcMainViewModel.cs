@@ -61,7 +61,7 @@ namespace RalveTra.Adapter.ViewModel
 
         public bool AutoStartService => _systemConfigRepository.get().AutoStartService;
 
-        internal UcMainViewModel() : this(SettingsManager.Resovle(), new ServerUseCaseImpl(), new SystemConfigRepositoryImpl(), DomainEventBusFactory.Create()) { }
+        internal UcMainViewModel() : this(SettingsManager.Resolve(), new ServerUseCaseImpl(), new SystemConfigRepositoryImpl(), DomainEventBusFactory.Create()) { }
 
         internal UcMainViewModel(Settings settings, ServerUseCase serverUseCase, SystemConfigRepository systemConfigRepository, DomainEventBus domainEventBus)
         {
@@ -104,7 +104,7 @@ namespace RalveTra.Adapter.ViewModel
                 DataEndReceived = message => _domainEventBus.Post(new ServerDataEndReceived()),
                 EventMessageReceived = message => _domainEventBus.PostAll(new SystemLog(message)),
                 URLWhitelistChanged = SaveURLWhitelist,
-                AutoUpdateChecked = metaInfo => ViewEventBusFactory.Create().Post(new VersionUpdateTrigged(metaInfo), _windowContext)
+                AutoUpdateChecked = metaInfo => ViewEventBusFactory.Create().Post(new VersionUpdateTriggered(metaInfo), _windowContext)
             });
         }
 

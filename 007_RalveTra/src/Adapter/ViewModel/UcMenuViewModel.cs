@@ -54,7 +54,7 @@ namespace RalveTra.Adapter.ViewModel
         /// Parameterless constructor for designer and runtime use; the overload takes Settings so a
         /// test can pass its own.
         /// </summary>
-        internal UcMenuViewModel() : this(SettingsManager.Resovle()) { }
+        internal UcMenuViewModel() : this(SettingsManager.Resolve()) { }
         internal UcMenuViewModel(Settings settings)
         {
             ShowCardReaderPage = settings.License.ShowCardReaderPage;

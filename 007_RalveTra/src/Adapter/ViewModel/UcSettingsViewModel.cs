@@ -154,7 +154,7 @@ namespace RalveTra.Adapter.ViewModel
         }
 
         internal UcSettingsViewModel()
-            : this(SettingsManager.Resovle(), new GetSystemConfigUseCaseImpl(), new UpdateSystemConfigUseCaseImpl()) { }
+            : this(SettingsManager.Resolve(), new GetSystemConfigUseCaseImpl(), new UpdateSystemConfigUseCaseImpl()) { }
         /// <summary>
         /// Constructor runs the get use case synchronously, so a failure while reading the stored
         /// configuration surfaces here and the view model is not created.

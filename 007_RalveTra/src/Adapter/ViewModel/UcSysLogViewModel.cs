@@ -54,7 +54,7 @@ namespace RalveTra.Adapter.ViewModel
         /// The subscription made below is never removed, so the handler stays attached for the
         /// bus's lifetime.
         /// </summary>
-        internal UcSysLogViewModel() : this(SettingsManager.Resovle(), DomainEventBusFactory.Create()) { }
+        internal UcSysLogViewModel() : this(SettingsManager.Resolve(), DomainEventBusFactory.Create()) { }
         internal UcSysLogViewModel(Settings settings, DomainEventBus domainEventBus)
         {
             ShowSysLogPage = settings.License.ShowSysLogPage;

@@ -55,13 +55,13 @@ namespace RalveTra.View.Event
 
     public class MainFormLoaded : ViewEvent { }
 
-    public class LunchStripMenuClicked : ViewEvent { }
+    public class LaunchStripMenuClicked : ViewEvent { }
 
     public class StopStripMenuClicked : ViewEvent { }
 
-    public class SeverStatusChanged : ViewEvent
+    public class ServerStatusChanged : ViewEvent
     {
-        public SeverStatusChanged(ServerStatus serverStatus, string message)
+        public ServerStatusChanged(ServerStatus serverStatus, string message)
         {
             ServerStatus = serverStatus;
             Message = message;
@@ -79,9 +79,9 @@ namespace RalveTra.View.Event
         public bool IsBlink { get; }
     }
 
-    public class VersionUpdateTrigged : ViewEvent
+    public class VersionUpdateTriggered : ViewEvent
     {
-        public VersionUpdateTrigged(string metaInfo) { MetaInfo = metaInfo; }
+        public VersionUpdateTriggered(string metaInfo) { MetaInfo = metaInfo; }
 
         public string MetaInfo { get; }
     }
