@@ -30,7 +30,7 @@ namespace Tests
             new UcMainViewModel(settings, new ServerUseCaseImpl(settings, _repository, manager ?? new ServerManagerImpl(), _bus), _repository, _bus);
 
         /// <summary>
-        /// One request to GalneLio's ws port through 001's WsClient; the answer's JSON.
+        /// One request to GalneLio's ws port through AlteVia's WsClient; the answer's JSON.
         /// </summary>
         protected static string Request(string json)
         {

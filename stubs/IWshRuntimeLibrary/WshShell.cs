@@ -1,5 +1,5 @@
 // Stand-in for the Windows Script Host COM library (IWshRuntimeLibrary), which is not available
-// outside Windows. Only the members 002 StartmenuSettings.cs calls; Save writes a Shell Link
+// outside Windows. Only the members CyviTro's StartmenuSettings.cs calls; Save writes a Shell Link
 // (.lnk) file with the target, working folder, description and icon.
 using System;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for SuperSocket.WebSocket (a WebSocket server library that is not served): the
-// session and server members 001's WsServer and WsClient use, handing on to
+// session and server members AlteVia's WsServer and WsClient use, handing on to
 // WebSocketSharp-netstandard for ws, and for wss with a PKCS#12 file and its password.
 using System;
 using System.Net;
