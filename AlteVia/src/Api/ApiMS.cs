@@ -825,7 +825,7 @@ namespace AlteVia.Api
 
             //expression datetime test
             DateTime dateTest;
-            DateTime? _notbefore = null;
+            DateTime? notBeforeDate = null;
             if (!string.IsNullOrEmpty(notbefore))
             {
                 // DateTime.TryParse uses the current culture, so the accepted date formats depend
@@ -839,11 +839,11 @@ namespace AlteVia.Api
                 }
                 else
                 {
-                    _notbefore = dateTest;
+                    notBeforeDate = dateTest;
                 }
             }
 
-            DateTime? _notafter = null;
+            DateTime? notAfterDate = null;
             if (!string.IsNullOrEmpty(notafter))
             {
                 if (!DateTime.TryParse(notafter, out dateTest))
@@ -855,7 +855,7 @@ namespace AlteVia.Api
                 }
                 else
                 {
-                    _notafter = dateTest;
+                    notAfterDate = dateTest;
                 }
             }
 
@@ -888,18 +888,18 @@ namespace AlteVia.Api
                 #endregion
 
                 #region 有效期限條件
-                if (_notbefore != null && isSelected != 2)
+                if (notBeforeDate != null && isSelected != 2)
                 {
                     // A certificate matches when it is already valid at the given notbefore. For
                     // example, notbefore 2020-01-01 keeps a certificate whose NotBefore is
                     // 2019-06-01.
-                    isSelected = (_notbefore >= cert.NotBefore) ? 0 : 2;
+                    isSelected = (notBeforeDate >= cert.NotBefore) ? 0 : 2;
                 }
-                if (_notafter != null && isSelected != 2)
+                if (notAfterDate != null && isSelected != 2)
                 {
                     // A certificate matches when it is still valid at the given notafter, meaning
                     // its NotAfter is the same or later.
-                    isSelected = (_notafter <= cert.NotAfter) ? 0 : 2;
+                    isSelected = (notAfterDate <= cert.NotAfter) ? 0 : 2;
                 }
                 #endregion
 

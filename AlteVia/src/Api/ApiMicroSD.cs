@@ -299,10 +299,10 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(pin) || string.IsNullOrEmpty(newPin))
             {
                 clientPara.IsError = true;
-                // A fixed code of 161 is reported for a missing PIN, so callers see the same RV
+                // A fixed CKR_PIN_INVALID is reported for a missing PIN, so callers see the same RV
                 // shape as a device error.
-                clientPara.RV = 161;
-                clientPara.Message = string.Format("{0} {1}", Helper.GetLocalMsg("ERROR_MicroSD_InvalidPIN"), ApiCommon.GetP11ErrorMsg(161));
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
+                clientPara.Message = string.Format("{0} {1}", Helper.GetLocalMsg("ERROR_MicroSD_InvalidPIN"), ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID));
                 _jalterioSDObj.FinalizeSmartCard();
                 return clientPara;
             }
@@ -372,8 +372,8 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(pin))
             {
                 clientPara.IsError = true;
-                clientPara.RV = 161;
-                clientPara.Message = string.Format("{0} {1}", Helper.GetLocalMsg("ERROR_MicroSD_InvalidPIN"), ApiCommon.GetP11ErrorMsg(161));
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
+                clientPara.Message = string.Format("{0} {1}", Helper.GetLocalMsg("ERROR_MicroSD_InvalidPIN"), ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID));
                 _jalterioSDObj.FinalizeSmartCard();
                 return clientPara;
             }
@@ -444,8 +444,8 @@ namespace AlteVia.Api
             if (string.IsNullOrEmpty(pin))
             {
                 clientPara.IsError = true;
-                clientPara.RV = 161;
-                clientPara.Message = string.Format("{0} {1}", Helper.GetLocalMsg("ERROR_MicroSD_InvalidPIN"), ApiCommon.GetP11ErrorMsg(161));
+                clientPara.RV = (int)P11.CK_RV.CKR_PIN_INVALID;
+                clientPara.Message = string.Format("{0} {1}", Helper.GetLocalMsg("ERROR_MicroSD_InvalidPIN"), ApiCommon.GetP11ErrorMsg((int)P11.CK_RV.CKR_PIN_INVALID));
                 _jalterioSDObj.FinalizeSmartCard();
                 return clientPara;
             }

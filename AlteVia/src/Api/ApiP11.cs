@@ -176,19 +176,19 @@ namespace AlteVia.Api
             }
             if (!string.IsNullOrEmpty(tokenSN))
             {
-                var sn = false;
+                var found = false;
                 foreach (var item in allTokenList)
                 {
-                    foreach (var item1 in item)
+                    foreach (var field in item)
                     {
-                        sn = item1.Key == "SerialNumber" && item1.Value == tokenSN;
-                        if (sn)
+                        found = field.Key == "SerialNumber" && field.Value == tokenSN;
+                        if (found)
                         {
                             tokenName = item["TokenName"];
                             break;
                         }
                     }
-                    if (sn) break;
+                    if (found) break;
                 }
             }
             else
@@ -245,7 +245,7 @@ namespace AlteVia.Api
                 }
                 else
                 {
-                    rv = 1;
+                    rv = (int)P11.CK_RV.CKR_CANCEL;
                     isPwdError = false;
                 }
                 if (thd.IsAlive) thd.Abort();
@@ -464,19 +464,19 @@ namespace AlteVia.Api
                 // --------------------------------------------------------------------------------------------
                 if (!string.IsNullOrEmpty(tokenSN))
                 {
-                    var sn = false;
+                    var found = false;
                     foreach (var item in allTokenList)
                     {
-                        foreach (var item1 in item)
+                        foreach (var field in item)
                         {
-                            sn = item1.Key == "SerialNumber" && item1.Value == tokenSN;
-                            if (sn)
+                            found = field.Key == "SerialNumber" && field.Value == tokenSN;
+                            if (found)
                             {
                                 tokenName = item["TokenName"];
                                 break;
                             }
                         }
-                        if (sn) break;
+                        if (found) break;
                     }
                 }
                 else
@@ -539,7 +539,7 @@ namespace AlteVia.Api
                     }
                     else
                     {
-                        rv = 1;
+                        rv = (int)P11.CK_RV.CKR_CANCEL;
                         isPwdError = false;
                     }
                     if (thd.IsAlive) thd.Abort();
@@ -1594,7 +1594,7 @@ namespace AlteVia.Api
                 }
                 else
                 {
-                    rv = 1;
+                    rv = (int)P11.CK_RV.CKR_CANCEL;
                     isPwdError = false;
                 }
                 if (thd.IsAlive) thd.Abort();

@@ -118,9 +118,9 @@ namespace AlteVia.Api
                 switch (results)
                 {
                     case 0:
-                    // This code is accepted like success so a token whose user PIN was never set
-                    // can still reach UpdateUserPIN.
-                    case 163: //CKR_USER_PIN_NOT_INITIALIZED
+                    // An expired PIN is accepted like success, so the token can still reach
+                    // UpdateUserPIN.
+                    case (int)P11.CK_RV.CKR_PIN_EXPIRED:
                     {
                         results = _jalterioETokenObj.UpdateUserPIN(etp.PIN, etp.NewPIN);
                         if (results != (int)P11.CK_RV.CKR_OK)
